@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+
+namespace NorroRa.Models
+{
+    public class RecurringTaskManager
+    {
+        List<TaskHolder> recurringTasks;
+
+        public RecurringTaskManager()
+        {
+
+
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+using System.Reflection;
+using Microsoft.Win32;
+
+namespace NorroRa.DataAccess
+{
+    public static class StartWithWindowsUtility
+    {
+        public static void SetStartWithWindows(bool startWithWindows)
+        {
+            try
+            {
+                RegistryKey rk = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", RegistryKeyPermissionCheck.ReadWriteSubTree);
+                if (startWithWindows)
+                {
+                    rk.SetValue("norrora", "\"" + Assembly.GetEntryAssembly().Location + "\"");
+                }
+                else
+                {
+                    rk.DeleteValue("norrora", false);
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+    }
+}

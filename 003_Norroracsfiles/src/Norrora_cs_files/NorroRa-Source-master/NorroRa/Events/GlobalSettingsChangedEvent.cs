@@ -1,0 +1,9 @@
+namespace NorroRa.Events
+{
+    public class GlobalSettingsChangedEvent
+    {
+        public GlobalSettingsChangedEvent()
+        {
+        }
+    }
+}

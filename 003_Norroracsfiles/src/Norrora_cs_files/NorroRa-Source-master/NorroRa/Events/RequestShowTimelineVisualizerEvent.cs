@@ -1,0 +1,9 @@
+namespace NorroRa.Events
+{
+    public class RequestShowTimelineVisualizerEvent
+    {
+        public RequestShowTimelineVisualizerEvent()
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace NorroRa.Pages
+{
+	public partial class SoundSettingView : UserControl
+	{
+		public SoundSettingView() {
+			InitializeComponent();
+		}
+	}
+}

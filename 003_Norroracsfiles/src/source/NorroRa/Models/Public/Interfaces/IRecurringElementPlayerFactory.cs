@@ -1,0 +1,7 @@
+namespace NorroRa.Models
+{
+    public interface IRecurringElementPlayerFactory
+    {
+        RecurringElementPlayer CreateRecurringElementPlayer();
+    }
+}

@@ -1,0 +1,7 @@
+namespace NorroRa.Models
+{
+    public interface ITaskHolderPlayerFactory
+    {
+        TaskHolderPlayer CreateTaskHolderPlayer();
+    }
+}

@@ -1,0 +1,7 @@
+namespace NorroRa.Pages
+{
+    public interface IRecurringElementFactory
+    {
+        RecurringElementViewModel CreateRecurringElement();
+    }
+}

@@ -1,0 +1,7 @@
+namespace NorroRa.Pages
+{
+    public interface ITaskHistoryTaskDurationFactory
+    {
+        TaskDurationSectionViewModel CreateHistory();
+    }
+}

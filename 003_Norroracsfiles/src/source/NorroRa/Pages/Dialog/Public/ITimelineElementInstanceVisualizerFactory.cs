@@ -1,0 +1,7 @@
+namespace NorroRa.Pages
+{
+    public interface ITimelineElementInstanceVisualizerFactory
+    {
+        TimelineRecurringElementInstanceVisualizerViewModel CreateTimelineElementInstanceVisualizer();
+    }
+}

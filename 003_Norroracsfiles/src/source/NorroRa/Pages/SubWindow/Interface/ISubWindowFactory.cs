@@ -1,0 +1,7 @@
+namespace NorroRa.Pages
+{
+    public interface ISubWindowFactory
+    {
+        SubWindowViewModel CreateSubWindow();
+    }
+}
