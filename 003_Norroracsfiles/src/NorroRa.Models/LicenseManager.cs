@@ -25,7 +25,7 @@ namespace NorroRa.Models
         {
         }
         public static LicenseManager InitializedInstance { get; private set; }//'Global' object, found to be convenient
-        public static Task Initialization;
+        public static System.Threading.Tasks.Task Initialization;
         public static async Task<LicenseManager> GetLicenseManagerAsync()
         {
             if (Initialization != null)
@@ -40,7 +40,7 @@ namespace NorroRa.Models
             InitializedInstance = licenseManager;
             return licenseManager;
         }
-        private async Task InitializeAsync()
+        private async System.Threading.Tasks.Task InitializeAsync()
         {
             try
             {
@@ -62,7 +62,7 @@ namespace NorroRa.Models
         /// Gets the license information stored on the user's machine. Validates it online to see if the program should remain licensed or not
         /// </summary>
         /// <returns></returns>
-        public async Task ValidateLicenseInformationOnlineFromLocalFileAsync()
+        public async System.Threading.Tasks.Task ValidateLicenseInformationOnlineFromLocalFileAsync()
         {
             IsLicenseValid = false;
             if (LicenseInfo == null)
@@ -150,14 +150,14 @@ namespace NorroRa.Models
             }
 
             //If the license does not pass checksum
-            if ((LicenseKeyValidator.ValidateLicenseKey("norrora", LicenseInfo.License) != LicenseKeyValidator.KeyValidationResult.Success))
+            if ((LicenseKeyValidator.ValidateLicenseKey("norrora", LicenseInfo.License) != LicenseKeyValidator.KeyValidationResult.Valid))
             {
                 return false;
             }
 
             return true;
         }
-        private async Task ValidateLicenseOnlineAsync()
+        private async System.Threading.Tasks.Task ValidateLicenseOnlineAsync()
         {
             AttemptedOnlineValidation = true;
             var validationResponse = await PostLicenseValidationRequestAsync().ConfigureAwait(false);
@@ -226,7 +226,7 @@ namespace NorroRa.Models
             }
             return response;
         }
-        public async Task RegisterLicenseOnlineAsync(string license, string name, string email)
+        public async System.Threading.Tasks.Task RegisterLicenseOnlineAsync(string license, string name, string email)
         {
             if (LicenseInfo == null)
             {

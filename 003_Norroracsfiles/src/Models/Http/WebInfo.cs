@@ -1,4 +1,3 @@
-using LL.Common.Core;
 using System;
 
 namespace NorroRa.Models.Http
