@@ -1,6 +1,5 @@
 using System;
 using NorroRa.Models;
-using static NorroRa.Models.Settings;
 
 namespace NorroRa.Pages
 {

@@ -1,12 +1,9 @@
 using Stylet;
 using NorroRa.Events;
 using NorroRa.Models;
-using static LL.LLUtils.FileExtended;
-using LL.LLUtils;
 using System.Windows;
 using System;
 using System.Diagnostics;
-using LL.Vars;
 using System.Windows.Controls;
 
 namespace NorroRa.Pages

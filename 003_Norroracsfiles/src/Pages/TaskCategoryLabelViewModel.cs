@@ -4,7 +4,6 @@ using NorroRa.Events;
 using NorroRa.Models;
 using System.Collections.Generic;
 using System.Linq;
-using Microsoft.VisualBasic.ApplicationServices;
 
 namespace NorroRa.Pages
 {

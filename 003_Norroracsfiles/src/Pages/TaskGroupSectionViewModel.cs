@@ -1,4 +1,3 @@
-using LL.LLUtils;
 using Stylet;
 using System.Collections.ObjectModel;
 using NorroRa.DragDrop;

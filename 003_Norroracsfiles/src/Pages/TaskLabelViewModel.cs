@@ -83,7 +83,7 @@ namespace NorroRa.Pages
 
         public TaskLabelViewModel()
         {
-            Task = new Models.Task("asdf", "asdf", "Test Task", 1000);
+            Task = new Models.Task("asdf", "asdf", "Test Task", 1000, false, false, false, false, false, 0, false);
         }
 
         public TaskLabelViewModel(IEventAggregator eventAggregator)

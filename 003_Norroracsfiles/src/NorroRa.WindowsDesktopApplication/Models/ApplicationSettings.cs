@@ -1,4 +1,3 @@
-using NorroRa.Daos;
 
 namespace NorroRa.Models {
     public class ApplicationSettings {

@@ -1,6 +1,4 @@
-using NorroRa.Daos;
 using NorroRa.DataAccess;
-using NorroRa.DataAccess.DbObjects;
 using NorroRa.Events;
 using NorroRa.Pages;
 

@@ -1,6 +1,5 @@
 using GongSolutions.Wpf.DragDrop;
 using NAudio.Wave;
-using Newtonsoft.Json.Schema;
 using System;
 using System.Collections.Generic;
 using System.Linq;

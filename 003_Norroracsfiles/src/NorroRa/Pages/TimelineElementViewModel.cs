@@ -368,7 +368,7 @@ namespace NorroRa.Pages
         // If the new position equals to current position or one column after it the main element shouldn't be moved
         if (newPosition != currentPosition && newPosition != currentPosition + 1)
         {
-          eventAggregator.Publish(new MoveTimelineElementEvent(Element, timeline, newPosition));
+          eventAggregator.Publish(new MoveTimelineElementEvent(Element, timeline, newPosition, profileManager.ActiveProfile));
         }
       }
     }

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using NorroRa.Models;
-using static NorroRa.Models.Settings;
 
 namespace NorroRa.Pages
 {

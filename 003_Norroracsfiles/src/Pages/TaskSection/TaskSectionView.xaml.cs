@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using NorroRa.ViewModels;
 using NorroRa.WPF;
 using NorroRa.WPF.Extensions;
 

@@ -10,7 +10,7 @@ namespace NorroRa.WPF.Utilities
             DependencyProperty.RegisterAttached(
                 "ClickThrough",
                 typeof(bool),
-                typeof(ScrollBehaviourUtil),
+                typeof(ClickBehaviourUtil),
                 new PropertyMetadata(OnClickThroughChanged));
 
         public static void SetClickThrough(DependencyObject o, bool value)

@@ -16,7 +16,7 @@ namespace NorroRa.WPF.Utilities
         private const int WS_MAXIMIZEBOX = 0x10000;
 
         public static readonly DependencyProperty DisableMaximizeProperty =
-            DependencyProperty.RegisterAttached("DisableMaximize", typeof(bool), typeof(WindowClickthrough),
+            DependencyProperty.RegisterAttached("DisableMaximize", typeof(bool), typeof(WindowDisableMaximize),
                 new PropertyMetadata(false, OnDisableMaximizeChanged));
 
         private static void OnDisableMaximizeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

@@ -1,7 +1,6 @@
 using Stylet;
 using System;
 using NorroRa.Models.History;
-using NorroRa.Pages.Timeline;
 using NorroRa.Utilities;
 
 namespace NorroRa.Pages.History

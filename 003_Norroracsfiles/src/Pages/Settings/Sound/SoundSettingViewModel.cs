@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using NorroRa.Audio;
 using NorroRa.Events;
-using NorroRa.Resources;
 
 namespace NorroRa.Pages
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using NorroRa.Events;
 using NorroRa.Models;
 using System.Windows;
-using NorroRa.Popups;
 using System.Windows.Threading;
 
 namespace NorroRa.Pages

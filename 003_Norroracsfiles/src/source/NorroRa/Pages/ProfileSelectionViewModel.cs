@@ -58,7 +58,7 @@ namespace NorroRa.Pages
             InitializeAsync();
         }
 
-        private async Task InitializeAsync()
+        private async System.Threading.Tasks.Task InitializeAsync()
         {
             try
             {
@@ -83,7 +83,7 @@ namespace NorroRa.Pages
         /// - Main Window Show Event (to show the main window only once the profiles have initialized -> user needs to see it).
         /// - Profile Selection Initialized Event (once profiles are initialized for plugins to use).
         /// </remarks>
-        public async Task LoadProfileViewModelsAsync()
+        public async System.Threading.Tasks.Task LoadProfileViewModelsAsync()
         {
             await Task.Run(() =>
             {

@@ -10,8 +10,6 @@ using NorroRa.DragDrop;
 using NorroRa.Events;
 using NorroRa.Models;
 using NorroRa.Pages;
-using NorroRa.Structs;
-using NorroRa.Utils;
 
 namespace NorroRa.Pages
 {

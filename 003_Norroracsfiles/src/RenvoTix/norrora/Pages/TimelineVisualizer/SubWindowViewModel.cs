@@ -2,7 +2,6 @@ using GongSolutions.Wpf.DragDrop;
 using SELDAZO.Validation;
 using Stylet;
 using System;
-using NorroRa.BaseClasses;
 using static NorroRa.Pages.WindowStackViewModel;
 
 

@@ -1,5 +1,4 @@
 using System.Windows;
-using NorroRa.WPF.TrayIcon;
 
 namespace NorroRa.WPF.Utilities
 {
