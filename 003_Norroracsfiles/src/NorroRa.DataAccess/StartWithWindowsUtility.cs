@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using Microsoft.Win32;
 
 namespace NorroRa.DataAccess
@@ -13,7 +12,7 @@ namespace NorroRa.DataAccess
                 RegistryKey rk = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", RegistryKeyPermissionCheck.ReadWriteSubTree);
                 if (startWithWindows)
                 {
-                    rk.SetValue("norrora", "\"" + Assembly.GetEntryAssembly().Location + "\"");
+                    rk.SetValue("norrora", "\"" + Environment.ProcessPath + "\"");
                 }
                 else
                 {

@@ -85,7 +85,7 @@ namespace NorroRa.Pages
         /// </remarks>
         public async System.Threading.Tasks.Task LoadProfileViewModelsAsync()
         {
-            await Task.Run(() =>
+            await System.Threading.Tasks.Task.Run(() =>
             {
                 foreach (var profile in profileManager.Profiles)
                 {
@@ -183,7 +183,7 @@ namespace NorroRa.Pages
             }
 
             // Open in Windows Explorer
-            Process.Start(path);
+            Process.Start(new ProcessStartInfo { FileName = path, UseShellExecute = true });
         }
 
         public void OpenProfilesFolder()
