@@ -5,6 +5,7 @@ using Xunit;
 
 namespace NorroRa.Tests
 {
+    [Collection("AppData")]
     public class LicenseTests
     {
         [Fact]

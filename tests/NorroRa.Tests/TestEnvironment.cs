@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;
+using Xunit;
 
 namespace NorroRa.Tests
 {
@@ -18,5 +19,11 @@ namespace NorroRa.Tests
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", ConfigHome);
             Environment.SetEnvironmentVariable("HOME", ConfigHome);
         }
+    }
+
+    // The tests that read and write the files of the ApplicationData folder run one after another.
+    [CollectionDefinition("AppData")]
+    public class AppDataCollection
+    {
     }
 }

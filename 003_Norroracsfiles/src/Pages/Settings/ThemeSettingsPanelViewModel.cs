@@ -187,6 +187,29 @@ namespace NorroRa.Pages
             }
         }
 
+        public ThemeSettingsPanelViewModel(IWindowManager windowManager, IEventAggregator eventAggregator, GlobalSettingsManager globalSettingsManager)
+        {
+            this.windowManager = windowManager;
+            this.eventAggregator = eventAggregator;
+            this.globalSettingsManager = globalSettingsManager;
+            Name = "Theme";
+
+            ThemeInfo defaultTheme = new GlobalSettings().Theme;
+            ThemePresets = new BindableCollection<ThemePresetOption>()
+            {
+                new ThemePresetOption("Default", defaultTheme.Style, defaultTheme.BackgroundColorHex, defaultTheme.ForegroundColorHex),
+                new ThemePresetOption("Light", ThemeInfo.ThemeStyle.Light, "FFFFFF", "121418"),
+                new ThemePresetOption("Custom", defaultTheme.Style, defaultTheme.BackgroundColorHex, defaultTheme.ForegroundColorHex),
+            };
+            ThemeOptions = new BindableCollection<ThemeStyleSelectionOption>()
+            {
+                new ThemeStyleSelectionOption("Dark", ThemeInfo.ThemeStyle.Dark),
+                new ThemeStyleSelectionOption("Light", ThemeInfo.ThemeStyle.Light),
+            };
+
+            InitializeFromGlobalSettings();
+        }
+
         /// <summary>
         /// Initialize the settings view with the values from the global settings.
         /// </summary>

@@ -133,6 +133,7 @@ namespace NorroRa.Pages
             this.taskHolderFactory = taskHolderFactory;
 
             this.profile = profileManager.ActiveProfile;
+            DefaultNagIntervalLengthHolder.DelayedLengthChanged += OnDefaultNagIntervalChanged;
 
             InitializeTimelineSection();
         }

@@ -100,7 +100,7 @@ namespace NorroRa.Pages
                 return;
             if (dir[dir.Length - 1] != System.IO.Path.DirectorySeparatorChar)
                 dir = dir + System.IO.Path.DirectorySeparatorChar;
-            System.Diagnostics.Process.Start(dir);
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo { FileName = dir, UseShellExecute = true });
         }
 
         void UpdateSoundSettingsToCurrentSettings()

@@ -1,0 +1,50 @@
+using System.Collections.Generic;
+using System.IO;
+using NorroRa.Events;
+using NorroRa.Models;
+using NorroRa.Pages;
+using NorroRa.Startup;
+using Stylet;
+using StyletIoC;
+using Xunit;
+
+namespace NorroRa.Tests
+{
+    [Collection("AppData")]
+    public class LicenseGateTests
+    {
+        private class LicenseEventRecorder : IHandle<LicenseSuccessfullyRegisteredEvent>
+        {
+            public List<LicenseSuccessfullyRegisteredEvent> Received = new List<LicenseSuccessfullyRegisteredEvent>();
+
+            public void Handle(LicenseSuccessfullyRegisteredEvent message)
+            {
+                Received.Add(message);
+            }
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task WithoutLicenseTheGateDoesNotLetTheProgramOnAndAnInvalidKeyLeavesItUnlicensed()
+        {
+            File.Delete(LicenseInformationRepository.LicenseFilePath);
+            IContainer container = ContainerConfiguration.CreateBuilder().BuildContainer();
+            LicenseEventRecorder recorder = new LicenseEventRecorder();
+            container.Get<IEventAggregator>().Subscribe(recorder);
+
+            LicenseRegistrationViewModel gate = container.Get<ILicenseRegistrationViewFactory>().CreateLicenseRegistrationViewModel();
+            await gate.InitializeAsync();
+            Assert.False(gate.IsLicenseValid);
+
+            LicenseRegistrationEntryDialogViewModel entryDialog = container.Get<ILicenseRegistrationEntryDialogFactory>().CreateLicenseRegistrationEntryDialog();
+            entryDialog.LicenseKey = "ABCDE-FGHIJ-KLMNO-PQRST-UVWXY-ZABCD";
+            entryDialog.Name = "Test User";
+            entryDialog.Email = "user@example.com";
+            await entryDialog.RegisterLicense();
+            Assert.False(entryDialog.IsLicenseValid);
+            Assert.False(LicenseManager.InitializedInstance.IsLicenseValid);
+
+            Assert.Empty(recorder.Received);
+            File.Delete(LicenseInformationRepository.LicenseFilePath);
+        }
+    }
+}
