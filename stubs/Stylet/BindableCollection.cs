@@ -1,12 +1,20 @@
 // Stands in for the Stylet library: own code written from NorroRa's callers, not from Stylet.
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Threading;
 
 namespace Stylet
 {
+    /// <summary>
+    /// An ObservableCollection whose changes run on the thread that created it (the UI thread for view models),
+    /// so that view models may fill it from a background task.
+    /// </summary>
     public class BindableCollection<T> : ObservableCollection<T>
     {
+        private readonly SynchronizationContext synchronizationContext = SynchronizationContext.Current;
+
         public BindableCollection()
         {
         }
@@ -30,6 +38,43 @@ namespace Stylet
             foreach (T item in items.ToList())
             {
                 Remove(item);
+            }
+        }
+
+        protected override void InsertItem(int index, T item)
+        {
+            OnCreatingThread(() => base.InsertItem(index, item));
+        }
+
+        protected override void SetItem(int index, T item)
+        {
+            OnCreatingThread(() => base.SetItem(index, item));
+        }
+
+        protected override void RemoveItem(int index)
+        {
+            OnCreatingThread(() => base.RemoveItem(index));
+        }
+
+        protected override void MoveItem(int oldIndex, int newIndex)
+        {
+            OnCreatingThread(() => base.MoveItem(oldIndex, newIndex));
+        }
+
+        protected override void ClearItems()
+        {
+            OnCreatingThread(() => base.ClearItems());
+        }
+
+        private void OnCreatingThread(Action change)
+        {
+            if (synchronizationContext == null || synchronizationContext == SynchronizationContext.Current)
+            {
+                change();
+            }
+            else
+            {
+                synchronizationContext.Send(state => change(), null);
             }
         }
     }

@@ -21,7 +21,7 @@ namespace NorroRa.Models
         ITimelineVisualizerFactory timelineVisualizerFactory;
 
         public TimelineVisualizerManager(IWindowManager windowManager, IEventAggregator eventAggregator, ProfileManager profileManager, ITimelineVisualizerFactory timelineVisualizerFactory,
-            TimelinePlayer timelinePlayer, TimelinePlayerManager timelinePlayerManager)
+            TimelinePlayerManager timelinePlayerManager)
         {
             this.windowManager = windowManager;
             this.eventAggregator = eventAggregator;
