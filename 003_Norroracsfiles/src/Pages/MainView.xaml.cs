@@ -9,6 +9,7 @@ namespace NorroRa.Pages
     {
         public MainView()
         {
+            InitializeComponent();
         }
     }
 }

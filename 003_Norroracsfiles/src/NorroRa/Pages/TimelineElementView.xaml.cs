@@ -11,6 +11,7 @@ namespace NorroRa.Pages
   {
     public TimelineElementView()
     {
+      InitializeComponent();
     }
   }
 }

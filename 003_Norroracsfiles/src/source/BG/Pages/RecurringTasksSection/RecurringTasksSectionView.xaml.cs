@@ -9,6 +9,7 @@ namespace NorroRa.Pages
     {
         public RecurringTaskSectionView()
         {
+            InitializeComponent();
         }
     }
 }
