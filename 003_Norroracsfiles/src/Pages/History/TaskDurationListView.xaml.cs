@@ -8,6 +8,7 @@ namespace NorroRa.Pages
 	{
 		public TaskDurationListView()
 		{
+			InitializeComponent();
 		}		
 	}
 }

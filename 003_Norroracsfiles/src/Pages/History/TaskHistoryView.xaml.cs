@@ -5,6 +5,7 @@ using System.Windows.Media.Animation;
 namespace NorroRa.Pages {
     public partial class TaskHistoryView : Window {
         public TaskHistoryView() {
+            InitializeComponent();
         }
     }
 }

@@ -10,6 +10,7 @@ namespace NorroRa.Pages
     {
         public GlobalSettingsView()
         {
+            InitializeComponent();
         }
     }
 }

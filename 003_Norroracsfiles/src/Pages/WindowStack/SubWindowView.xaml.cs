@@ -1,4 +1,5 @@
 using System.Windows;
+using System.Windows.Input;
 
 namespace NorroRa.Pages;
 
@@ -7,5 +8,10 @@ public partial class SubWindowView : Window
 	public SubWindowView()
 	{
 		this.InitializeComponent();
+	}
+
+	private void OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+	{
+		this.DragMove();
 	}
 }

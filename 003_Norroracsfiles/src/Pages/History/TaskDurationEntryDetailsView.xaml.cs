@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace NorroRa.Pages
+{
+	public partial class TaskDurationEntryDetailsView : UserControl
+	{
+		public TaskDurationEntryDetailsView()
+		{
+			InitializeComponent();
+		}
+	}
+}

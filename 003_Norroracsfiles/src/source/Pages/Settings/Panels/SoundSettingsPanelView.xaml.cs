@@ -1,0 +1,10 @@
+namespace NorroRa.Pages
+{
+    public partial class SoundSettingsPanelView : SettingsPanelView
+    {
+        public SoundSettingsPanelView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace NorroRa.Pages
+{
+    public partial class SystemSettingsPanelView : SettingsPanelView
+    {
+        public SystemSettingsPanelView()
+        {
+            InitializeComponent();
+        }
+    }
+}
