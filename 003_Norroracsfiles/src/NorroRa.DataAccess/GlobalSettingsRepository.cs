@@ -22,17 +22,7 @@ namespace NorroRa.DataAccess
                     return new GlobalSettings();
                 }
 
-                GlobalSettings settings = null;
-                try
-                {
-                    settings = JsonConvert.DeserializeObject<GlobalSettings>(File.ReadAllText(GlobalSettingsFilePath));
-                }
-                catch (JsonException)
-                {
-                    // A damaged file gives way to the default settings; the next save replaces it.
-                }
-
-                return settings ?? new GlobalSettings();
+                return JsonConvert.DeserializeObject<GlobalSettings>(File.ReadAllText(GlobalSettingsFilePath));
             }
         }
 
@@ -41,11 +31,7 @@ namespace NorroRa.DataAccess
             lock (FileLock)
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(GlobalSettingsFilePath));
-
-                // Write beside the file first so that a crash while writing never leaves a half-written file.
-                string temporaryFilePath = GlobalSettingsFilePath + ".tmp";
-                File.WriteAllText(temporaryFilePath, JsonConvert.SerializeObject(globalSettings, Formatting.Indented));
-                File.Move(temporaryFilePath, GlobalSettingsFilePath, true);
+                File.WriteAllText(GlobalSettingsFilePath, JsonConvert.SerializeObject(globalSettings, Formatting.Indented));
             }
         }
     }
