@@ -43,10 +43,6 @@ namespace StyletIoC
 
         internal Type ImplementationType { get; private set; }
 
-        internal object Instance { get; private set; }
-
-        internal bool IsInstance { get; private set; }
-
         internal bool IsAbstractFactory { get; private set; }
 
         internal bool IsSingleton { get; private set; }
@@ -65,16 +61,6 @@ namespace StyletIoC
         {
             ImplementationType = ServiceType;
             return this;
-        }
-
-        public void ToInstance(object instance)
-        {
-            if (!ServiceType.IsInstanceOfType(instance))
-            {
-                throw new InvalidOperationException($"The instance is not a {ServiceType}.");
-            }
-            Instance = instance;
-            IsInstance = true;
         }
 
         /// <summary>The container implements the interface: each method returns a new instance of its return type.</summary>
@@ -176,8 +162,6 @@ namespace StyletIoC
                 implementationType = binding.ImplementationType;
                 isAbstractFactory = binding.IsAbstractFactory;
                 isSingleton = binding.IsSingleton || binding.IsAbstractFactory;
-                hasInstance = binding.IsInstance;
-                instance = binding.Instance;
             }
 
             public Registration(Type concreteType)

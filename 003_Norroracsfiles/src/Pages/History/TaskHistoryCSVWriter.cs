@@ -19,7 +19,7 @@ namespace NorroRa.Pages
     {
         private const string DateTimeFormat = "yyyy-MM-dd HH:mm:ss";
 
-        public static string GetExportFolderPath()
+        private static string GetExportFolderPath()
         {
             string documents = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
             if (String.IsNullOrEmpty(documents))

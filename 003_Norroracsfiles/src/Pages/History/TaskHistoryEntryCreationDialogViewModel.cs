@@ -118,10 +118,7 @@ namespace NorroRa.Pages
         {
             ValidationMessage = GetValidationError();
             if (!String.IsNullOrEmpty(ValidationMessage))
-            {
-                TriggerFlashAlertBorder();
                 return;
-            }
 
             TaskName = TaskName.Trim();
             RequestClose(true);
@@ -155,22 +152,6 @@ namespace NorroRa.Pages
             selection.Minute.ValueString = localDateTime.Minute.ToString().PadLeft(2, '0');
             selection.Second.ValueString = localDateTime.Second.ToString().PadLeft(2, '0');
             selection.AMPMSelection = localDateTime.Hour < 12 ? DateTimeSelection.AMPM.AM : DateTimeSelection.AMPM.PM;
-        }
-
-        private bool _flashAlertBorder;
-        public bool FlashAlertBorder
-        {
-            get { return _flashAlertBorder; }
-            set
-            {
-                _flashAlertBorder = value;
-                NotifyOfPropertyChange(() => FlashAlertBorder);
-            }
-        }
-
-        public void TriggerFlashAlertBorder()
-        {
-            FlashAlertBorder = true;
         }
     }
 }

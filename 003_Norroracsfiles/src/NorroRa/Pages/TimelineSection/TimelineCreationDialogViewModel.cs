@@ -101,10 +101,7 @@ namespace NorroRa.Pages
         public void ConfirmCreateTimeline()
         {
             if (!CanConfirmCreateTimeline)
-            {
-                TriggerFlashAlertBorder();
                 return;
-            }
 
             Name = Name.Trim();
             RequestClose(true);
@@ -123,22 +120,6 @@ namespace NorroRa.Pages
 
             string name = Name.Trim();
             return timelines.Any(t => t != timeline && String.Equals(t.Name, name, StringComparison.OrdinalIgnoreCase));
-        }
-
-        private bool _flashAlertBorder;
-        public bool FlashAlertBorder
-        {
-            get { return _flashAlertBorder; }
-            set
-            {
-                _flashAlertBorder = value;
-                NotifyOfPropertyChange(() => FlashAlertBorder);
-            }
-        }
-
-        public void TriggerFlashAlertBorder()
-        {
-            FlashAlertBorder = true;
         }
     }
 }
