@@ -46,5 +46,21 @@ namespace NorroRa.Tests
             Assert.Empty(recorder.Received);
             File.Delete(LicenseInformationRepository.LicenseFilePath);
         }
+
+        [Theory]
+        [InlineData("Al", "user@example.com")]
+        [InlineData("Test User", "al@host")]
+        public async System.Threading.Tasks.Task TheEntryDialogRefusesInformationTheLicenseFileWouldNotKeep(string name, string email)
+        {
+            File.Delete(LicenseInformationRepository.LicenseFilePath);
+            LicenseRegistrationEntryDialogViewModel entryDialog = ContainerConfiguration.CreateBuilder().BuildContainer().Get<ILicenseRegistrationEntryDialogFactory>().CreateLicenseRegistrationEntryDialog();
+            entryDialog.LicenseKey = "ABCDE-FGHIJ-KLMNO-PQRST-UVWXY-ZABCD";
+            entryDialog.Name = name;
+            entryDialog.Email = email;
+            await entryDialog.RegisterLicense();
+            Assert.False(entryDialog.IsLicenseValid);
+            Assert.Contains("at least 3 characters", entryDialog.Message);
+            Assert.False(File.Exists(LicenseInformationRepository.LicenseFilePath));
+        }
     }
 }

@@ -162,7 +162,7 @@ namespace NorroRa.Models
 
         public void StartTimeline(Timeline timeline, TimelineElement element)
         {
-            if (IsTimelinePaused && CurrentTimelineElementPlayer.timelineElement == element)
+            if (IsTimelinePaused && CurrentTimelineElementPlayer?.timelineElement == element)
             {
                 ResumeTimeline();
                 return;

@@ -96,6 +96,13 @@ namespace NorroRa.Pages
             if (!CanRegisterLicense)
                 return;
 
+            //The license file is only read back when its information is valid
+            if (!new LicenseInformation(LicenseKey.Trim(), Name.Trim(), Email.Trim(), "", "", "", true).IsInfoValid())
+            {
+                Message = "Enter the license key, a name of at least 3 characters and an e-mail address such as name@example.com.";
+                return;
+            }
+
             IsRegistering = true;
             Message = "Registering license...";
             try
