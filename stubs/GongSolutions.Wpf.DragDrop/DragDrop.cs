@@ -33,19 +33,9 @@ namespace GongSolutions.Wpf.DragDrop
         private static DragInfo currentDrag;
         private static Adorner currentAdorner;
 
-        public static bool GetIsDragSource(UIElement target)
-        {
-            return (bool)target.GetValue(IsDragSourceProperty);
-        }
-
         public static void SetIsDragSource(UIElement target, bool value)
         {
             target.SetValue(IsDragSourceProperty, value);
-        }
-
-        public static bool GetIsDropTarget(UIElement target)
-        {
-            return (bool)target.GetValue(IsDropTargetProperty);
         }
 
         public static void SetIsDropTarget(UIElement target, bool value)

@@ -16,7 +16,6 @@ namespace GongSolutions.Wpf.DragDrop
         {
             VisualTarget = visualTarget;
             DragInfo = dragInfo;
-            Data = dragInfo != null ? dragInfo.Data : e.Data;
             IsSameDragDropContextAsSource = dragInfo != null;
             Effects = DragDropEffects.None;
 
@@ -65,8 +64,6 @@ namespace GongSolutions.Wpf.DragDrop
         }
 
         public IDragInfo DragInfo { get; private set; }
-
-        public object Data { get; private set; }
 
         public object TargetItem { get; private set; }
 

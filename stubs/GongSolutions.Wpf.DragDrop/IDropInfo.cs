@@ -11,9 +11,6 @@ namespace GongSolutions.Wpf.DragDrop
         /// <summary>The drag started in this application, or null for data from outside.</summary>
         IDragInfo DragInfo { get; }
 
-        /// <summary>The dragged data.</summary>
-        object Data { get; }
-
         /// <summary>The data item under the pointer, or null.</summary>
         object TargetItem { get; }
 

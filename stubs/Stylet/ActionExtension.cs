@@ -17,16 +17,11 @@ namespace Stylet
     /// </summary>
     public class ActionExtension : MarkupExtension
     {
-        public ActionExtension()
-        {
-        }
-
         public ActionExtension(string method)
         {
             Method = method;
         }
 
-        [ConstructorArgument("method")]
         public string Method { get; set; }
 
         public override object ProvideValue(IServiceProvider serviceProvider)
@@ -47,15 +42,8 @@ namespace Stylet
                 case DependencyProperty dependencyProperty:
                     propertyType = dependencyProperty.PropertyType;
                     break;
-                case PropertyInfo property:
-                    propertyType = property.PropertyType;
-                    break;
                 case EventInfo eventInfo:
                     handlerType = eventInfo.EventHandlerType;
-                    break;
-                case MethodInfo addHandler when addHandler.GetParameters().Length == 2:
-                    // Attached event, e.g. Mouse.MouseDown="{s:Action Foo}": AddXHandler(element, handler).
-                    handlerType = addHandler.GetParameters()[1].ParameterType;
                     break;
             }
             if (propertyType != null && propertyType.IsAssignableFrom(typeof(ActionCommand)))
@@ -148,15 +136,7 @@ namespace Stylet
 
             private static object DataContextOf(DependencyObject target)
             {
-                if (target is FrameworkElement frameworkElement)
-                {
-                    return frameworkElement.DataContext;
-                }
-                if (target is FrameworkContentElement contentElement)
-                {
-                    return contentElement.DataContext;
-                }
-                return null;
+                return (target as FrameworkElement)?.DataContext;
             }
         }
     }

@@ -56,11 +56,6 @@ namespace Stylet
             OnCreatingThread(() => base.RemoveItem(index));
         }
 
-        protected override void MoveItem(int oldIndex, int newIndex)
-        {
-            OnCreatingThread(() => base.MoveItem(oldIndex, newIndex));
-        }
-
         protected override void ClearItems()
         {
             OnCreatingThread(() => base.ClearItems());

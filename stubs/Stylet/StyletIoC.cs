@@ -9,8 +9,6 @@ namespace StyletIoC
     public interface IContainer
     {
         T Get<T>();
-
-        object Get(Type type);
     }
 
     /// <summary>Collects bindings (Bind&lt;IFoo&gt;().To&lt;Foo&gt;().InSingletonScope(), ...) and builds a container.</summary>
@@ -59,7 +57,6 @@ namespace StyletIoC
 
         public BindingBuilder ToSelf()
         {
-            ImplementationType = ServiceType;
             return this;
         }
 
@@ -93,7 +90,6 @@ namespace StyletIoC
             {
                 registrations[binding.ServiceType] = new Registration(binding);
             }
-            registrations[typeof(IContainer)] = Registration.ForInstance(this);
         }
 
         public T Get<T>()
@@ -170,17 +166,9 @@ namespace StyletIoC
                 implementationType = concreteType;
             }
 
-            public static Registration ForInstance(object value)
-            {
-                Registration registration = new Registration(value.GetType());
-                registration.hasInstance = true;
-                registration.instance = value;
-                return registration;
-            }
-
             public object Resolve(Container container)
             {
-                if (!isSingleton && !hasInstance)
+                if (!isSingleton)
                 {
                     return container.Build(implementationType);
                 }

@@ -11,11 +11,6 @@ namespace Stylet
         public static readonly DependencyProperty ModelProperty = DependencyProperty.RegisterAttached(
             "Model", typeof(object), typeof(View), new PropertyMetadata(null, OnModelChanged));
 
-        public static object GetModel(DependencyObject element)
-        {
-            return element.GetValue(ModelProperty);
-        }
-
         public static void SetModel(DependencyObject element, object value)
         {
             element.SetValue(ModelProperty, value);

@@ -52,10 +52,9 @@ namespace Stylet
             {
                 window = new Window { Content = view, SizeToContent = SizeToContent.WidthAndHeight, DataContext = viewModel };
                 window.WindowStartupLocation = modal ? WindowStartupLocation.CenterOwner : WindowStartupLocation.CenterScreen;
-                string titleProperty = new[] { "DisplayName", "Title" }.FirstOrDefault(p => viewModel.GetType().GetProperty(p) != null);
-                if (titleProperty != null)
+                if (viewModel.GetType().GetProperty("Title") != null)
                 {
-                    window.SetBinding(Window.TitleProperty, new Binding(titleProperty));
+                    window.SetBinding(Window.TitleProperty, new Binding("Title"));
                 }
             }
             if (viewModel is Screen screen)

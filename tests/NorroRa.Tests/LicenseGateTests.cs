@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.IO;
 using NorroRa.Events;
 using NorroRa.Models;
@@ -13,23 +12,12 @@ namespace NorroRa.Tests
     [Collection("AppData")]
     public class LicenseGateTests
     {
-        private class LicenseEventRecorder : IHandle<LicenseSuccessfullyRegisteredEvent>
-        {
-            public List<LicenseSuccessfullyRegisteredEvent> Received = new List<LicenseSuccessfullyRegisteredEvent>();
-
-            public void Handle(LicenseSuccessfullyRegisteredEvent message)
-            {
-                Received.Add(message);
-            }
-        }
-
         [Fact]
         public async System.Threading.Tasks.Task WithoutLicenseTheGateDoesNotLetTheProgramOnAndAnInvalidKeyLeavesItUnlicensed()
         {
             File.Delete(LicenseInformationRepository.LicenseFilePath);
             IContainer container = ContainerConfiguration.CreateBuilder().BuildContainer();
-            LicenseEventRecorder recorder = new LicenseEventRecorder();
-            container.Get<IEventAggregator>().Subscribe(recorder);
+            Recorder<LicenseSuccessfullyRegisteredEvent> recorder = new Recorder<LicenseSuccessfullyRegisteredEvent>(container.Get<IEventAggregator>());
 
             LicenseRegistrationViewModel gate = container.Get<ILicenseRegistrationViewFactory>().CreateLicenseRegistrationViewModel();
             await gate.InitializeAsync();
@@ -43,7 +31,7 @@ namespace NorroRa.Tests
             Assert.False(entryDialog.IsLicenseValid);
             Assert.False(LicenseManager.InitializedInstance.IsLicenseValid);
 
-            Assert.Empty(recorder.Received);
+            Assert.Empty(recorder.Messages);
             File.Delete(LicenseInformationRepository.LicenseFilePath);
         }
 

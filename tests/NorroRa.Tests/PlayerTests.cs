@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using NorroRa.Audio;
 using NorroRa.Events;
 using NorroRa.Models;
@@ -16,16 +17,6 @@ namespace NorroRa.Tests
     [Collection("AppData")]
     public class PlayerTests
     {
-        private class InstanceStartRecorder : IHandle<TimelinePlayerRecurringElementInstanceStartedEvent>
-        {
-            public List<RecurringElementInstancePlayer> Started = new List<RecurringElementInstancePlayer>();
-
-            public void Handle(TimelinePlayerRecurringElementInstanceStartedEvent message)
-            {
-                Started.Add(message.recurringElementInstancePlayer);
-            }
-        }
-
         private readonly IContainer container = ContainerConfiguration.CreateBuilder().BuildContainer();
 
         // A task holder as ProfileManager makes one from a task: the task's defaults, enabled.
@@ -147,8 +138,7 @@ namespace NorroRa.Tests
         {
             // No audio device here: without a sound for the start, PlaySound returns before opening the output.
             container.Get<SoundManager>().SetSound(SoundManager.SoundType.RecurringElementStarted, null);
-            InstanceStartRecorder recorder = new InstanceStartRecorder();
-            container.Get<IEventAggregator>().Subscribe(recorder);
+            Recorder<TimelinePlayerRecurringElementInstanceStartedEvent> recorder = new Recorder<TimelinePlayerRecurringElementInstanceStartedEvent>(container.Get<IEventAggregator>());
             RecurringElementPlayer overlapping = PlayRecurring(isWaitForTaskFinishEnabled: false);
             RecurringElementPlayer waiting = PlayRecurring(isWaitForTaskFinishEnabled: true);
 
@@ -164,8 +154,8 @@ namespace NorroRa.Tests
             Assert.Equal(1, overlapping.recurringElementInstances[1].CurrentTaskHolderPlayer.GetTimeElapsed());
             Assert.Single(waiting.recurringElementInstances);
             Assert.True(waiting.HasActiveInstances);
-            Assert.Equal(3, recorder.Started.Count);
-            Assert.Equal(overlapping.recurringElementInstances, recorder.Started.FindAll(i => i.recurringElementPlayer == overlapping));
+            Assert.Equal(3, recorder.Messages.Count);
+            Assert.Equal(overlapping.recurringElementInstances, recorder.Messages.Select(m => m.recurringElementInstancePlayer).Where(i => i.recurringElementPlayer == overlapping));
         }
 
         private RecurringElementPlayer PlayRecurring(bool isWaitForTaskFinishEnabled)

@@ -1,15 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.Data.SQLite;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using NorroRa.DataAccess;
 using NorroRa.Events;
 using NorroRa.Models;
 using NorroRa.Models.History;
 using NorroRa.Pages;
-using NorroRa.Threading;
 using NorroRa.Utilities;
 using Xunit;
 
@@ -95,6 +92,16 @@ namespace NorroRa.Tests
         private static void AssertKept(Profile profile, Timeline timeline)
         {
             Assert.Equal(Describe(timeline), Describe(Reloaded(profile, timeline)));
+        }
+
+        // One user action, then a new start reads the timeline back as the program holds it now.
+        private static Action<object> DoAndAssertKept(ProfileDataApp app, Profile profile, Timeline timeline)
+        {
+            return message =>
+            {
+                app.Do(message);
+                AssertKept(profile, timeline);
+            };
         }
 
         private static string[] BackupsOf(string profileName)
@@ -217,11 +224,7 @@ namespace NorroRa.Tests
             Task a = tasks[0];
             Task b = tasks[1];
             Task c = tasks[2];
-            Action<object> act = message =>
-            {
-                app.Do(message);
-                AssertKept(profile, timeline);
-            };
+            Action<object> act = DoAndAssertKept(app, profile, timeline);
 
             // TimelineSectionViewModel: a task or a category dropped on the timeline, at the end or at an index
             act(new RequestCreateTimelineElementEvent(Tasks(a), timeline, profile, -1));
@@ -257,11 +260,7 @@ namespace NorroRa.Tests
             Task a = tasks[0];
             Task b = tasks[1];
             Task c = tasks[2];
-            Action<object> act = message =>
-            {
-                app.Do(message);
-                AssertKept(profile, timeline);
-            };
+            Action<object> act = DoAndAssertKept(app, profile, timeline);
 
             // RecurringTasksSectionViewModel: elements from a task and a category, a task label dropped on an element
             act(new RequestCreateRecurringElementEvent(Tasks(a), timeline, profile, -1));
@@ -463,11 +462,7 @@ namespace NorroRa.Tests
             app.Do(new TimelineElementChangedEvent(withAC, null, null));
             app.Do(new RequestCreateRecurringElementEvent(Tasks(b), timeline, profile, -1));
             RecurringElement recurring = timeline.RecurringElements[0];
-            Action<object> act = message =>
-            {
-                app.Do(message);
-                AssertKept(profile, timeline);
-            };
+            Action<object> act = DoAndAssertKept(app, profile, timeline);
 
             // TaskHolderViewModel.DeleteTaskHolder on a lone holder, a lone holder dragged into another element,
             // a holder deleted from a pair, the lone holder of a recurring element deleted

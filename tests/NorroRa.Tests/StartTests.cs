@@ -3,7 +3,6 @@ using NorroRa.Events;
 using NorroRa.Models;
 using NorroRa.Pages;
 using NorroRa.Startup;
-using NorroRa.Threading;
 using Stylet;
 using StyletIoC;
 using Xunit;
@@ -27,10 +26,7 @@ namespace NorroRa.Tests
             Profile profile = container.Get<ProfileManager>().CreateProfile("Start " + Guid.NewGuid().ToString("N"));
             container.Get<IEventAggregator>().Publish(new LoadProfileEvent(profile));
             Assert.NotEqual(0, profile.Info.LatestBackupTimestamp);
-            while (TaskSystem.NumberOfActiveTasks > 0)
-            {
-                System.Threading.Thread.Sleep(10);
-            }
+            ProfileDataApp.WaitForBackgroundWrites();
         }
     }
 }

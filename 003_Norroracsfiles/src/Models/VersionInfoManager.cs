@@ -1,5 +1,3 @@
-using System;
-
 namespace NorroRa.Models
 {
     /// <summary>
@@ -12,12 +10,7 @@ namespace NorroRa.Models
 
         public VersionInfoManager()
         {
-            System.Version assemblyVersion = typeof(VersionInfoManager).Assembly.GetName().Version ?? new System.Version(0, 0, 0);
-
-            CurrentVersion = new Version(
-                Math.Max(assemblyVersion.Major, 0).ToString() + "." +
-                Math.Max(assemblyVersion.Minor, 0).ToString() + "." +
-                Math.Max(assemblyVersion.Build, 0).ToString());
+            CurrentVersion = new Version(typeof(VersionInfoManager).Assembly.GetName().Version.ToString(3));
         }
     }
 }

@@ -146,7 +146,7 @@ namespace NorroRa.DataAccess
             command.Parameters.Clear();
             command.Parameters.Add(new SQLiteParameter("@paramID", historyEntry.ID));
             command.Parameters.Add(new SQLiteParameter("@paramTaskID", historyEntry.TaskID));
-            command.Parameters.Add(new SQLiteParameter("@paramTaskName", historyEntry.TaskName ?? TaskHistoryEntry.DEFAULTTASKNAME));
+            command.Parameters.Add(new SQLiteParameter("@paramTaskName", historyEntry.TaskName));
             command.Parameters.Add(new SQLiteParameter("@paramTimelineID", historyEntry.TimelineID));
             command.Parameters.Add(new SQLiteParameter("@paramTimelineName", historyEntry.TimelineName));
             command.Parameters.Add(new SQLiteParameter("@paramTimeElapsed", (long)historyEntry.TimeElapsed.TotalSeconds));

@@ -66,7 +66,12 @@ namespace NorroRa.Pages
 
 		public void SetToNow()
 		{
-			Date = DateTime.Now.ToLocalTime();
+			SetDateTime(DateTime.Now.ToLocalTime());
+		}
+
+		public void SetDateTime(DateTime dateTime)
+		{
+			Date = dateTime;
 
 			var hourValue = Date.Hour % 12; // % 12 to get 12 hour time
 			hourValue = hourValue == 0 ? 12 : hourValue; // 12 AM/PM should be 12, not 0

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -25,15 +24,10 @@ namespace NorroRa.Threading
 
         /// <summary>
         /// Queues an action to run in the background after every action started before it.
-        /// An exception thrown by the action is traced and does not stop the actions queued after it.
+        /// An exception thrown by the action is logged and does not stop the actions queued after it.
         /// </summary>
         public static void StartTask(Action action)
         {
-            if (action == null)
-            {
-                throw new ArgumentNullException(nameof(action));
-            }
-
             lock (queueLock)
             {
                 Interlocked.Increment(ref numberOfActiveTasks);
@@ -53,7 +47,7 @@ namespace NorroRa.Threading
             }
             catch (Exception exception)
             {
-                Trace.TraceError("TaskSystem: a background task failed: " + exception);
+                Diagnostics.Debug.LogError("A background task failed: " + exception);
             }
             finally
             {

@@ -75,19 +75,7 @@ namespace GongSolutions.Wpf.DragDrop.Utilities
         public static bool IsHorizontal(UIElement container)
         {
             DependencyObject panel = VisualTreeHelper.GetParent(container);
-            if (panel is StackPanel stackPanel)
-            {
-                return stackPanel.Orientation == Orientation.Horizontal;
-            }
-            if (panel is VirtualizingStackPanel virtualizingPanel)
-            {
-                return virtualizingPanel.Orientation == Orientation.Horizontal;
-            }
-            if (panel is WrapPanel wrapPanel)
-            {
-                return wrapPanel.Orientation == Orientation.Horizontal;
-            }
-            return panel is TabPanel;
+            return panel is StackPanel stackPanel && stackPanel.Orientation == Orientation.Horizontal;
         }
 
         private static DependencyObject ParentOf(DependencyObject child)

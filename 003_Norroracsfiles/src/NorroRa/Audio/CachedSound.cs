@@ -32,26 +32,20 @@ namespace NorroRa.Audio
         private float[] audioData;
 
         /// <summary>
-        /// Reads and decodes the whole file. Throws when the file is missing, of an unknown kind or cannot be decoded.
+        /// Reads and decodes the whole MP3 file. Throws when the file is missing or cannot be decoded.
         /// </summary>
         public CachedSound(string filePath, float volume)
         {
             FileName = Path.GetFileName(filePath);
-            SetVolume(volume);
-            audioData = ReadSamples(filePath);
+            Volume = volume;
+            using (MpegFile mpegFile = new MpegFile(filePath))
+            {
+                audioData = ReadSamples(new MpegFileSampleProvider(mpegFile));
+            }
         }
 
         public void SetVolume(float volume)
         {
-            if (float.IsNaN(volume) || volume < 0)
-            {
-                volume = 0;
-            }
-            else if (volume > 1)
-            {
-                volume = 1;
-            }
-
             Volume = volume;
         }
 
@@ -63,29 +57,8 @@ namespace NorroRa.Audio
             return new CachedSoundSampleProvider(this);
         }
 
-        private static float[] ReadSamples(string filePath)
+        private static float[] ReadSamples(ISampleProvider provider)
         {
-            if (Path.GetExtension(filePath).ToLowerInvariant() == ".mp3")
-            {
-                using (MpegFile mpegFile = new MpegFile(filePath))
-                {
-                    return ConvertSamples(new MpegFileSampleProvider(mpegFile), filePath);
-                }
-            }
-
-            using (WaveStream reader = OpenReader(filePath))
-            {
-                return ConvertSamples(reader.ToSampleProvider(), filePath);
-            }
-        }
-
-        private static float[] ConvertSamples(ISampleProvider provider, string filePath)
-        {
-            if (provider.WaveFormat.Channels != 1 && provider.WaveFormat.Channels != 2)
-            {
-                throw new NotSupportedException("Only mono and stereo sounds are supported: " + filePath);
-            }
-
             if (provider.WaveFormat.SampleRate != PlaybackWaveFormat.SampleRate)
             {
                 provider = new WdlResamplingSampleProvider(provider, PlaybackWaveFormat.SampleRate);
@@ -105,21 +78,6 @@ namespace NorroRa.Audio
             }
 
             return samples.ToArray();
-        }
-
-        private static WaveStream OpenReader(string filePath)
-        {
-            string extension = Path.GetExtension(filePath).ToLowerInvariant();
-            switch (extension)
-            {
-                case ".wav":
-                    return new WaveFileReader(filePath);
-                case ".aif":
-                case ".aiff":
-                    return new AiffFileReader(filePath);
-                default:
-                    throw new NotSupportedException("Unsupported sound file: " + filePath);
-            }
         }
 
         /// <summary>

@@ -23,14 +23,11 @@ namespace NorroRa.Audio
         }
 
         private const string SoundsDirectoryName = "Sounds";
-        private static readonly string[] SupportedFileExtensions = { ".mp3", ".wav", ".aif", ".aiff" };
 
         private GlobalSettingsManager globalSettingsManager;
 
-        private readonly object soundsLock = new object();
         private Dictionary<SoundType, CachedSound> sounds = new Dictionary<SoundType, CachedSound>();
 
-        private readonly object outputLock = new object();
         private MixingSampleProvider mixer;
         private WaveOutEvent outputDevice;
 
@@ -93,46 +90,37 @@ namespace NorroRa.Audio
         /// </summary>
         private bool EnsureOutputDevice()
         {
-            lock (outputLock)
+            if (outputDevice != null)
             {
-                if (outputDevice != null)
-                {
-                    return true;
-                }
+                return true;
+            }
 
-                try
-                {
-                    WaveOutEvent device = new WaveOutEvent();
-                    device.Init(mixer);
-                    device.Play();
-                    outputDevice = device;
-                    return true;
-                }
-                catch (Exception e)
-                {
-                    Diagnostics.Debug.LogWarning("Could not open the sound output device: " + e.Message);
-                    return false;
-                }
+            try
+            {
+                WaveOutEvent device = new WaveOutEvent();
+                device.Init(mixer);
+                device.Play();
+                outputDevice = device;
+                return true;
+            }
+            catch (Exception e)
+            {
+                Diagnostics.Debug.LogWarning("Could not open the sound output device: " + e.Message);
+                return false;
             }
         }
 
         // Sound choices ====================================================================
         public CachedSound GetSound(SoundType soundType)
         {
-            lock (soundsLock)
-            {
-                CachedSound sound;
-                sounds.TryGetValue(soundType, out sound);
-                return sound;
-            }
+            CachedSound sound;
+            sounds.TryGetValue(soundType, out sound);
+            return sound;
         }
 
         public void SetSound(SoundType soundType, CachedSound sound)
         {
-            lock (soundsLock)
-            {
-                sounds[soundType] = sound;
-            }
+            sounds[soundType] = sound;
         }
 
         /// <summary>
@@ -277,7 +265,7 @@ namespace NorroRa.Audio
         }
 
         /// <summary>
-        /// The names of the sound files in the sounds directory, sorted.
+        /// The names of the MP3 files in the sounds directory, sorted.
         /// </summary>
         public List<string> GetAvailableSoundNames()
         {
@@ -288,20 +276,9 @@ namespace NorroRa.Audio
                 return names;
             }
 
-            try
+            foreach (string filePath in Directory.GetFiles(directory, "*.mp3"))
             {
-                foreach (string filePath in Directory.GetFiles(directory))
-                {
-                    string extension = Path.GetExtension(filePath);
-                    if (Array.Exists(SupportedFileExtensions, supported => string.Equals(supported, extension, StringComparison.OrdinalIgnoreCase)))
-                    {
-                        names.Add(Path.GetFileName(filePath));
-                    }
-                }
-            }
-            catch (Exception e)
-            {
-                Diagnostics.Debug.LogWarning("Could not list the sounds directory " + directory + ": " + e.Message);
+                names.Add(Path.GetFileName(filePath));
             }
 
             names.Sort(StringComparer.OrdinalIgnoreCase);

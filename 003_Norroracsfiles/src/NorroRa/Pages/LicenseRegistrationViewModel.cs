@@ -53,13 +53,6 @@ namespace NorroRa.Pages
             }
         }
 
-        private int _daysRemainingInTrial;
-        public int DaysRemainingInTrial
-        {
-            get { return _daysRemainingInTrial; }
-            private set { SetAndNotify(ref _daysRemainingInTrial, value); }
-        }
-
         private string _trialStatusMessage = "";
         public string TrialStatusMessage
         {
@@ -79,13 +72,6 @@ namespace NorroRa.Pages
         {
             get { return _userMessage; }
             private set { SetAndNotify(ref _userMessage, value); }
-        }
-
-        private bool _showUserMessage;
-        public bool ShowUserMessage
-        {
-            get { return _showUserMessage; }
-            private set { SetAndNotify(ref _showUserMessage, value); }
         }
 
         private string _messageOfTheDayForTrialUsers = "";
@@ -174,7 +160,6 @@ namespace NorroRa.Pages
             LicenseInformation licenseInfo = licenseManager?.LicenseInfo;
             LicenseMessage = licenseInfo?.Message ?? "";
             UserMessage = licenseInfo != null && licenseInfo.ShowUserMessage ? (licenseInfo.UserMessage ?? "") : "";
-            ShowUserMessage = !String.IsNullOrEmpty(UserMessage);
         }
 
         private async System.Threading.Tasks.Task LoadTrialStateAsync()
@@ -223,7 +208,6 @@ namespace NorroRa.Pages
             }
 
             IsTrialActive = isTrialActive;
-            DaysRemainingInTrial = daysRemaining;
             if (isTrialActive)
             {
                 TrialStatusMessage = daysRemaining == 1 ? "1 day remaining in your trial." : daysRemaining + " days remaining in your trial.";

@@ -1,5 +1,4 @@
 using System;
-using Stylet;
 
 namespace NorroRa.Pages
 {
@@ -7,25 +6,15 @@ namespace NorroRa.Pages
     /// A named date range that can be picked in the task history (Today, Last 7 Days, ..., Custom Range...).
     /// The custom range has IsCustom set; its dates follow the dates the user picks.
     /// </summary>
-    public class DateRangeSelection : PropertyChangedBase
+    public class DateRangeSelection
     {
         public string Name { get; }
 
         public bool IsCustom { get; }
 
-        private DateTime _startDate;
-        public DateTime StartDate
-        {
-            get { return _startDate; }
-            set { SetAndNotify(ref _startDate, value); }
-        }
+        public DateTime StartDate { get; set; }
 
-        private DateTime _endDate;
-        public DateTime EndDate
-        {
-            get { return _endDate; }
-            set { SetAndNotify(ref _endDate, value); }
-        }
+        public DateTime EndDate { get; set; }
 
         public DateRangeSelection(string name, DateTime startDate, DateTime endDate, bool isCustom)
         {
@@ -33,11 +22,6 @@ namespace NorroRa.Pages
             StartDate = startDate;
             EndDate = endDate;
             IsCustom = isCustom;
-        }
-
-        public override string ToString()
-        {
-            return Name;
         }
     }
 }

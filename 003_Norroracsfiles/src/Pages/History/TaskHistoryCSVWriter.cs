@@ -11,8 +11,7 @@ using NorroRa.Models.History;
 namespace NorroRa.Pages
 {
     /// <summary>
-    /// Writes the task history entries of a date range to a CSV file in Documents\norrora\Task History
-    /// (AppData\norrora\Task History when there is no Documents folder),
+    /// Writes the task history entries of a date range to a CSV file in Documents\norrora\Task History,
     /// and shows that file in Explorer.
     /// </summary>
     public class TaskHistoryCSVWriter
@@ -21,11 +20,7 @@ namespace NorroRa.Pages
 
         private static string GetExportFolderPath()
         {
-            string documents = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
-            if (String.IsNullOrEmpty(documents))
-                documents = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-
-            return Path.Combine(documents, "norrora", "Task History");
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "norrora", "Task History");
         }
 
         /// <summary>
@@ -34,9 +29,6 @@ namespace NorroRa.Pages
         /// <returns>The path of the created file</returns>
         public string WriteToCSVFile(Profile profile, DateTime start, DateTime end, List<TaskHistoryEntry> historyEntries)
         {
-            if (profile == null)
-                throw new ArgumentNullException(nameof(profile));
-
             string folder = GetExportFolderPath();
             Directory.CreateDirectory(folder);
 
@@ -47,10 +39,8 @@ namespace NorroRa.Pages
             StringBuilder csv = new StringBuilder();
             AppendRow(csv, "Task Name", "Timeline Name", "Started", "Ended", "Time Active", "Time Active (Seconds)");
 
-            IEnumerable<TaskHistoryEntry> entriesInRange = (historyEntries ?? new List<TaskHistoryEntry>())
-                .Where(e => e != null &&
-                            e.StartedTimestampUtc.ToLocalTime() >= start &&
-                            e.EndedTimestampUtc.ToLocalTime() <= end);
+            IEnumerable<TaskHistoryEntry> entriesInRange = historyEntries
+                .Where(e => e.StartedTimestampUtc.ToLocalTime() >= start && e.EndedTimestampUtc.ToLocalTime() <= end);
 
             foreach (TaskHistoryEntry entry in entriesInRange)
             {
@@ -74,21 +64,12 @@ namespace NorroRa.Pages
         /// </summary>
         public void ShowCSVFileInExplorer(string path)
         {
-            if (string.IsNullOrEmpty(path) || !File.Exists(path))
-                return;
-
-            try
+            Process.Start(new ProcessStartInfo
             {
-                Process.Start(new ProcessStartInfo
-                {
-                    FileName = "explorer.exe",
-                    Arguments = "/select,\"" + path + "\"",
-                    UseShellExecute = true
-                });
-            }
-            catch
-            {
-            }
+                FileName = "explorer.exe",
+                Arguments = "/select,\"" + path + "\"",
+                UseShellExecute = true
+            });
         }
 
         private static void AppendRow(StringBuilder csv, params string[] fields)

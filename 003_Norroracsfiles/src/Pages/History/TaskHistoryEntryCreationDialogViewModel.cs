@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using Stylet;
 using NorroRa.Models;
 using NorroRa.Models.History;
@@ -12,29 +11,7 @@ namespace NorroRa.Pages
     /// </summary>
     public class TaskHistoryEntryCreationDialogViewModel : Screen
     {
-        private IWindowManager windowManager;
-        private ProfileManager profileManager;
-
-        private bool _isEditingExistingEntry;
-        public bool IsEditingExistingEntry
-        {
-            get { return _isEditingExistingEntry; }
-            private set
-            {
-                SetAndNotify(ref _isEditingExistingEntry, value);
-                NotifyOfPropertyChange(() => Title);
-            }
-        }
-
-        public string Title
-        {
-            get { return IsEditingExistingEntry ? "Edit History Entry" : "Create History Entry"; }
-        }
-
-        /// <summary>
-        /// The names of the tasks of the active profile, to pick a task name from
-        /// </summary>
-        public BindableCollection<string> TaskNames { get; } = new BindableCollection<string>();
+        public string Title { get; private set; } = "Create History Entry";
 
         private string _taskName = "";
         public string TaskName
@@ -43,26 +20,11 @@ namespace NorroRa.Pages
             set { SetAndNotify(ref _taskName, value); }
         }
 
-        private DateTimeSelection _started = new DateTimeSelection();
-        public DateTimeSelection Started
-        {
-            get { return _started; }
-            set { SetAndNotify(ref _started, value); }
-        }
+        public DateTimeSelection Started { get; } = new DateTimeSelection();
 
-        private DateTimeSelection _ended = new DateTimeSelection();
-        public DateTimeSelection Ended
-        {
-            get { return _ended; }
-            set { SetAndNotify(ref _ended, value); }
-        }
+        public DateTimeSelection Ended { get; } = new DateTimeSelection();
 
-        private TimeLengthHolder _timeActiveLengthHolder = new TimeLengthHolder(0);
-        public TimeLengthHolder TimeActiveLengthHolder
-        {
-            get { return _timeActiveLengthHolder; }
-            set { SetAndNotify(ref _timeActiveLengthHolder, value); }
-        }
+        public TimeLengthHolder TimeActiveLengthHolder { get; } = new TimeLengthHolder(0);
 
         private string _validationMessage = "";
         public string ValidationMessage
@@ -71,23 +33,10 @@ namespace NorroRa.Pages
             private set { SetAndNotify(ref _validationMessage, value); }
         }
 
-        public TaskHistoryEntryCreationDialogViewModel(IWindowManager windowManager, ProfileManager profileManager)
+        public TaskHistoryEntryCreationDialogViewModel()
         {
-            this.windowManager = windowManager;
-            this.profileManager = profileManager;
-
-            InitializeTaskNames();
             Started.SetToNow();
             Ended.SetToNow();
-        }
-
-        private void InitializeTaskNames()
-        {
-            var tasks = profileManager?.ActiveProfile?.TaskManager?.Tasks;
-            if (tasks == null)
-                return;
-
-            TaskNames.AddRange(tasks.Select(t => t.Name).Distinct().OrderBy(n => n, new NaturalComparer()).ToList());
         }
 
         /// <summary>
@@ -95,23 +44,11 @@ namespace NorroRa.Pages
         /// </summary>
         public void EditTaskHistoryEntry(TaskHistoryEntry historyEntry)
         {
-            if (historyEntry == null)
-                return;
-
-            IsEditingExistingEntry = true;
+            Title = "Edit History Entry";
             TaskName = historyEntry.TaskName;
-            SetDateTimeSelection(Started, historyEntry.StartedTimestampUtc.ToLocalTime());
-            SetDateTimeSelection(Ended, historyEntry.EndedTimestampUtc.ToLocalTime());
-            TimeActiveLengthHolder = new TimeLengthHolder((int)historyEntry.TimeElapsed.TotalSeconds);
-        }
-
-        /// <summary>
-        /// Sets the time active to the time between start and end
-        /// </summary>
-        public void SetTimeActiveFromStartedAndEnded()
-        {
-            TimeSpan span = Ended.GetFullDateTime() - Started.GetFullDateTime();
-            TimeActiveLengthHolder.SetLength(span > TimeSpan.Zero ? (int)span.TotalSeconds : 0);
+            Started.SetDateTime(historyEntry.StartedTimestampUtc.ToLocalTime());
+            Ended.SetDateTime(historyEntry.EndedTimestampUtc.ToLocalTime());
+            TimeActiveLengthHolder.SetLength((int)historyEntry.TimeElapsed.TotalSeconds);
         }
 
         public void ConfirmCreateTaskHistoryEntry()
@@ -141,17 +78,6 @@ namespace NorroRa.Pages
                 return "The end must not be before the start.";
 
             return "";
-        }
-
-        private static void SetDateTimeSelection(DateTimeSelection selection, DateTime localDateTime)
-        {
-            selection.Date = localDateTime.Date;
-
-            int hour = localDateTime.Hour % 12;
-            selection.Hour.ValueString = (hour == 0 ? 12 : hour).ToString();
-            selection.Minute.ValueString = localDateTime.Minute.ToString().PadLeft(2, '0');
-            selection.Second.ValueString = localDateTime.Second.ToString().PadLeft(2, '0');
-            selection.AMPMSelection = localDateTime.Hour < 12 ? DateTimeSelection.AMPM.AM : DateTimeSelection.AMPM.PM;
         }
     }
 }

@@ -198,7 +198,6 @@ namespace NorroRa.Pages
             ThemePresets = new BindableCollection<ThemePresetOption>()
             {
                 new ThemePresetOption("Default", defaultTheme.Style, defaultTheme.BackgroundColorHex, defaultTheme.ForegroundColorHex),
-                new ThemePresetOption("Light", ThemeInfo.ThemeStyle.Light, "FFFFFF", "121418"),
                 new ThemePresetOption("Custom", defaultTheme.Style, defaultTheme.BackgroundColorHex, defaultTheme.ForegroundColorHex),
             };
             ThemeOptions = new BindableCollection<ThemeStyleSelectionOption>()

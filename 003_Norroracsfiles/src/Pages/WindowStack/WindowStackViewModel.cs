@@ -109,10 +109,6 @@ namespace NorroRa.Pages
             set { SetAndNotify(ref _title, value); }
         }
 
-        public WindowStackViewModel()
-        {
-        }
-
         /// <summary>
         /// Adds a sub window to the stack (on top or at the bottom, see SelectedSubWindowPlacement),
         /// lines up all sub windows and shows the new one. The sub window leaves the stack when it closes;
@@ -120,25 +116,12 @@ namespace NorroRa.Pages
         /// </summary>
         public void AddSubWindow(SubWindowViewModel subWindow)
         {
-            if (subWindow == null)
-            {
-                throw new ArgumentNullException(nameof(subWindow));
-            }
-            if (SubWindows.Contains(subWindow))
-            {
-                return;
-            }
-
             subWindow.SetOwner(this);
 
             // The stack is as wide as its widest minimum.
             if (Width < subWindow.MinWidth)
             {
                 Width = subWindow.MinWidth;
-            }
-            if (subWindow.Height < subWindow.MinHeight)
-            {
-                subWindow.Height = subWindow.MinHeight;
             }
 
             SubWindows.Add(subWindow);
@@ -170,27 +153,15 @@ namespace NorroRa.Pages
 
         private void OnSubWindowSizeChangedManually(SubWindowViewModel subWindow)
         {
-            if (!SubWindows.Contains(subWindow))
-            {
-                return;
-            }
-
             GetPlacementStrategy().ResizeSubWindowsRelativeTo(this, GetSubWindowsFromBottomToTop(), subWindow);
         }
 
         private void OnSubWindowClosed(object sender, CloseEventArgs e)
         {
-            SubWindowViewModel subWindow = sender as SubWindowViewModel;
-            if (subWindow == null)
-            {
-                return;
-            }
-
+            SubWindowViewModel subWindow = (SubWindowViewModel)sender;
             DetachSubWindow(subWindow);
-            if (SubWindows.Remove(subWindow))
-            {
-                RepositionSubWindows();
-            }
+            SubWindows.Remove(subWindow);
+            RepositionSubWindows();
         }
 
         private void DetachSubWindow(SubWindowViewModel subWindow)

@@ -10,8 +10,6 @@ namespace NorroRa.Pages
     /// </summary>
     public class ExtendTrialDialogViewModel : Screen
     {
-        private IWindowManager windowManager;
-
         public string Title { get; } = "Extend Trial";
 
         private string _trialCode = "";
@@ -32,20 +30,6 @@ namespace NorroRa.Pages
             private set { SetAndNotify(ref _message, value); }
         }
 
-        private bool _isTrialActive;
-        public bool IsTrialActive
-        {
-            get { return _isTrialActive; }
-            private set { SetAndNotify(ref _isTrialActive, value); }
-        }
-
-        private int _daysRemainingInTrial;
-        public int DaysRemainingInTrial
-        {
-            get { return _daysRemainingInTrial; }
-            private set { SetAndNotify(ref _daysRemainingInTrial, value); }
-        }
-
         private bool _isExtending;
         public bool IsExtending
         {
@@ -60,11 +44,6 @@ namespace NorroRa.Pages
         public bool CanExtendTrial
         {
             get { return !IsExtending && !String.IsNullOrWhiteSpace(TrialCode); }
-        }
-
-        public ExtendTrialDialogViewModel(IWindowManager windowManager)
-        {
-            this.windowManager = windowManager;
         }
 
         public async System.Threading.Tasks.Task ExtendTrial()
@@ -82,13 +61,8 @@ namespace NorroRa.Pages
                 trialManager.SetTimestampInRegistry(trialCode);
                 trialManager.CheckIsTrialActive();
 
-                IsTrialActive = trialManager.TrialInfo.IsTrialActive;
-                DaysRemainingInTrial = IsTrialActive ? trialManager.GetDaysRemainingInTrial(trialManager.TrialInfo) : 0;
-                isCodeAccepted = IsTrialActive && trialManager.TrialInfo.Timestamp == trialCode;
-
-                if (isCodeAccepted)
-                    Message = "Trial extended: " + DaysRemainingInTrial + (DaysRemainingInTrial == 1 ? " day remaining." : " days remaining.");
-                else
+                isCodeAccepted = trialManager.TrialInfo.IsTrialActive && trialManager.TrialInfo.Timestamp == trialCode;
+                if (!isCodeAccepted)
                     Message = "The trial code is not valid.";
             }
             catch (Exception)

@@ -10,8 +10,6 @@ namespace NorroRa.Pages
     /// </summary>
     public class LicenseRegistrationEntryDialogViewModel : Screen
     {
-        private IWindowManager windowManager;
-
         public string Title { get; } = "Register License";
 
         private string _licenseKey = "";
@@ -83,11 +81,6 @@ namespace NorroRa.Pages
             }
         }
 
-        public LicenseRegistrationEntryDialogViewModel(IWindowManager windowManager)
-        {
-            this.windowManager = windowManager;
-        }
-
         /// <summary>
         /// Registers the entered license online and shows the outcome.
         /// </summary>
@@ -112,10 +105,7 @@ namespace NorroRa.Pages
 
                 IsLicenseValid = licenseManager.IsLicenseValid;
                 string licenseMessage = licenseManager.LicenseInfo?.Message;
-                if (!String.IsNullOrEmpty(licenseMessage))
-                    Message = licenseMessage;
-                else
-                    Message = IsLicenseValid ? "The license was registered." : "The license could not be registered.";
+                Message = !String.IsNullOrEmpty(licenseMessage) ? licenseMessage : "The license could not be registered.";
             }
             catch (Exception)
             {

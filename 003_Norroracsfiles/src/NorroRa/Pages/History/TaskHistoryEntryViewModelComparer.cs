@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using NorroRa.Models;
 
 namespace NorroRa.Pages.History
@@ -8,9 +7,9 @@ namespace NorroRa.Pages.History
     /// <summary>
     /// Orders task history entries by the string a function picks from each (name, elapsed seconds, timestamp...),
     /// compared with <see cref="NaturalComparer"/> so numbers compare by value, in the given direction.
-    /// Non-generic IComparer too, for ListCollectionView.CustomSort.
+    /// For ListCollectionView.CustomSort.
     /// </summary>
-    public class TaskHistoryEntryViewModelComparer : IComparer, IComparer<TaskHistoryEntryViewModel>
+    public class TaskHistoryEntryViewModelComparer : IComparer
     {
         public enum SortDirection
         {
@@ -24,27 +23,14 @@ namespace NorroRa.Pages.History
 
         public TaskHistoryEntryViewModelComparer(Func<TaskHistoryEntryViewModel, string> targetPropertyFunc, SortDirection direction)
         {
-            if (targetPropertyFunc == null)
-            {
-                throw new ArgumentNullException(nameof(targetPropertyFunc));
-            }
-
             _targetPropertyFunc = targetPropertyFunc;
             _direction = direction;
         }
 
-        public int Compare(TaskHistoryEntryViewModel x, TaskHistoryEntryViewModel y)
+        public int Compare(object x, object y)
         {
-            string valueX = x == null ? null : _targetPropertyFunc(x);
-            string valueY = y == null ? null : _targetPropertyFunc(y);
-
-            int result = _naturalComparer.Compare(valueX, valueY);
+            int result = _naturalComparer.Compare(_targetPropertyFunc((TaskHistoryEntryViewModel)x), _targetPropertyFunc((TaskHistoryEntryViewModel)y));
             return _direction == SortDirection.Descending ? -result : result;
-        }
-
-        int IComparer.Compare(object x, object y)
-        {
-            return Compare(x as TaskHistoryEntryViewModel, y as TaskHistoryEntryViewModel);
         }
     }
 }

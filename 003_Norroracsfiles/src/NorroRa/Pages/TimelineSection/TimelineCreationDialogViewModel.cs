@@ -11,7 +11,6 @@ namespace NorroRa.Pages
     /// </summary>
     public class TimelineCreationDialogViewModel : Screen
     {
-        private IWindowManager windowManager;
         private ProfileManager profileManager;
 
         /// <summary>
@@ -19,20 +18,9 @@ namespace NorroRa.Pages
         /// </summary>
         private Timeline timeline;
 
-        private bool _isEditingExistingTimeline;
-        public bool IsEditingExistingTimeline
-        {
-            get { return _isEditingExistingTimeline; }
-            private set
-            {
-                SetAndNotify(ref _isEditingExistingTimeline, value);
-                NotifyOfPropertyChange(() => Title);
-            }
-        }
-
         public string Title
         {
-            get { return IsEditingExistingTimeline ? "Rename Timeline" : "Create Timeline"; }
+            get { return timeline != null ? "Rename Timeline" : "Create Timeline"; }
         }
 
         private string _name;
@@ -57,7 +45,7 @@ namespace NorroRa.Pages
                 if (String.IsNullOrWhiteSpace(Name))
                     return false;
 
-                if (IsEditingExistingTimeline && Name.Trim() == timeline?.Name)
+                if (Name.Trim() == timeline?.Name)
                     return false;
 
                 return !CanConfirmCreateTimeline;
@@ -72,16 +60,15 @@ namespace NorroRa.Pages
                     return false;
 
                 // Renaming to the same name changes nothing
-                if (IsEditingExistingTimeline && Name.Trim() == timeline?.Name)
+                if (Name.Trim() == timeline?.Name)
                     return false;
 
                 return !IsDuplicateTimelineName();
             }
         }
 
-        public TimelineCreationDialogViewModel(IWindowManager windowManager, ProfileManager profileManager)
+        public TimelineCreationDialogViewModel(ProfileManager profileManager)
         {
-            this.windowManager = windowManager;
             this.profileManager = profileManager;
         }
 
@@ -90,11 +77,7 @@ namespace NorroRa.Pages
         /// </summary>
         public void EditTimeline(Timeline timeline)
         {
-            if (timeline == null)
-                return;
-
             this.timeline = timeline;
-            IsEditingExistingTimeline = true;
             Name = timeline.Name;
         }
 
@@ -114,12 +97,8 @@ namespace NorroRa.Pages
 
         private bool IsDuplicateTimelineName()
         {
-            var timelines = profileManager?.ActiveProfile?.TimelineManager?.Timelines;
-            if (timelines == null)
-                return false;
-
             string name = Name.Trim();
-            return timelines.Any(t => t != timeline && String.Equals(t.Name, name, StringComparison.OrdinalIgnoreCase));
+            return profileManager.ActiveProfile.TimelineManager.Timelines.Any(t => t != timeline && String.Equals(t.Name, name, StringComparison.OrdinalIgnoreCase));
         }
     }
 }

@@ -8,8 +8,6 @@ namespace NorroRa.Pages
     /// </summary>
     public class AboutDialogViewModel : Screen
     {
-        private IWindowManager windowManager;
-
         public string ProgramName { get; } = "NorroRa";
 
         public string Title
@@ -17,17 +15,11 @@ namespace NorroRa.Pages
             get { return "About " + ProgramName; }
         }
 
-        public Version CurrentVersion { get; }
+        public string VersionText { get; }
 
-        public string VersionText
+        public AboutDialogViewModel(VersionInfoManager versionInfoManager)
         {
-            get { return "Version " + CurrentVersion; }
-        }
-
-        public AboutDialogViewModel(IWindowManager windowManager, VersionInfoManager versionInfoManager)
-        {
-            this.windowManager = windowManager;
-            CurrentVersion = versionInfoManager.CurrentVersion;
+            VersionText = "Version " + versionInfoManager.CurrentVersion;
         }
 
         public void Close()

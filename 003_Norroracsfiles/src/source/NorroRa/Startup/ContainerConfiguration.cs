@@ -66,7 +66,6 @@ namespace NorroRa.Startup
             builder.Bind<ITaskCategoryLabelFactory>().ToAbstractFactory();
             builder.Bind<ITaskCreationDialogFactory>().ToAbstractFactory();
             builder.Bind<ITaskHistoryEntryCreationDialogFactory>().ToAbstractFactory();
-            builder.Bind<ITaskHistoryTaskDurationFactory>().ToAbstractFactory();
             builder.Bind<ITaskHolderFactory>().ToAbstractFactory();
             builder.Bind<ITaskLabelFactory>().ToAbstractFactory();
             builder.Bind<ITimelineCreationDialogFactory>().ToAbstractFactory();

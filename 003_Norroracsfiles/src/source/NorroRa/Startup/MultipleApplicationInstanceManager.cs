@@ -23,10 +23,10 @@ namespace NorroRa.Startup
         /// <summary>
         /// Called by the start of the program, on the UI thread. Returns true for the first instance, which then
         /// listens for signals of later starts; returns false (after signalling the first instance) otherwise.
-        /// When application is given, a signal is handed to its SignalExternalCommandLineArgs,
+        /// A signal is handed to the application's SignalExternalCommandLineArgs,
         /// which is expected to call SignalSingleApplicationInstance.
         /// </summary>
-        public static bool InitializeAsFirstInstance(string uniqueName, ISingleInstanceApp application = null)
+        public static bool InitializeAsFirstInstance(string uniqueName, ISingleInstanceApp application)
         {
             string userUniqueName = uniqueName + "_" + Environment.UserName;
             singleInstanceMutex = new Mutex(true, userUniqueName, out bool isFirstInstance);
@@ -74,13 +74,7 @@ namespace NorroRa.Startup
         {
             if (singleInstanceMutex != null)
             {
-                try
-                {
-                    singleInstanceMutex.ReleaseMutex();
-                }
-                catch (Exception)
-                {
-                }
+                singleInstanceMutex.ReleaseMutex();
                 singleInstanceMutex.Dispose();
                 singleInstanceMutex = null;
             }
@@ -90,19 +84,8 @@ namespace NorroRa.Startup
         {
             while (signalWaitHandle.WaitOne())
             {
-                if (synchronizationContext != null)
-                    synchronizationContext.Post(state => OnSignalled(), null);
-                else
-                    OnSignalled();
+                synchronizationContext.Post(state => application.SignalExternalCommandLineArgs(new List<string>()), null);
             }
-        }
-
-        private static void OnSignalled()
-        {
-            if (application != null)
-                application.SignalExternalCommandLineArgs(new List<string>());
-            else
-                SignalSingleApplicationInstance();
         }
     }
 }
