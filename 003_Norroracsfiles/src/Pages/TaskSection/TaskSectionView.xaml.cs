@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using NorroRa.WPF;
 using NorroRa.WPF.Extensions;
 
@@ -10,6 +11,12 @@ namespace NorroRa.Pages
     public TaskSectionView()
     {
       InitializeComponent();
+    }
+
+    protected override void OnPreviewMouseDown(MouseButtonEventArgs e)
+    {
+      ((TaskSectionViewModel)DataContext).IsCtrlPressed = (Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control;
+      base.OnPreviewMouseDown(e);
     }
   }
 }
