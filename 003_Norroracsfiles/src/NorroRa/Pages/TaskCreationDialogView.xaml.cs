@@ -1,8 +1,8 @@
-using System.Windows.Controls;
+using System.Windows;
 
 namespace NorroRa.Pages
 {
-    public partial class TaskCreationDialogView : UserControl
+    public partial class TaskCreationDialogView : Window
     {
         public TaskCreationDialogView()
         {

@@ -1,8 +1,8 @@
-using System.Windows.Controls;
+using System.Windows;
 
 namespace NorroRa.Pages
 {
-	public partial class RenameTaskHistoryEntryDialogView : UserControl
+	public partial class RenameTaskHistoryEntryDialogView : Window
 	{
 		public RenameTaskHistoryEntryDialogView()
 		{
