@@ -1,8 +1,8 @@
-using System.Windows.Controls;
+using System.Windows;
 
 namespace NorroRa.Pages
 {
-    public partial class TaskCategoryCreationDialogView : UserControl
+    public partial class TaskCategoryCreationDialogView : Window
     {
         public TaskCategoryCreationDialogView()
         {
