@@ -158,6 +158,14 @@ namespace NorroRa.Tests
                 app.Do(new NewTaskCreatedEvent(task));
             }
 
+            // TaskSectionDialogManager.ShowEditTaskDialog: another task's name is refused, a changed length alone is not
+            TaskCreationDialogViewModel editDialog = app.Get<ITaskCreationDialogFactory>().CreateTaskCreationDialog();
+            editDialog.EditTask(call);
+            editDialog.Hours = "2";
+            Assert.True(editDialog.CanConfirmCreateTask);
+            editDialog.Name = "mail";
+            Assert.False(editDialog.CanConfirmCreateTask);
+
             // TaskSectionDialogManager: a task edited in its category, a task given another category
             mail.Name = "Email";
             mail.DefaultLength = 900;
@@ -233,6 +241,8 @@ namespace NorroRa.Tests
             TimelineElement first = timeline.MainElements[0];
             TimelineElement withA = timeline.MainElements[1];
             TimelineElement withBC = timeline.MainElements[2];
+            // a drop of an element on its own place changes nothing
+            act(new MoveTimelineElementEvent(first, timeline, 0, profile));
             TaskHolder addedB = NewHolder(withA, b);
             act(new NewTaskHoldersCreatedEvent(new List<TaskHolder> { addedB }, withA, timeline, profile));
             // TimelineElementViewModel and TaskHolderViewModel options
@@ -275,6 +285,8 @@ namespace NorroRa.Tests
             withA.IsPauseMainTimelineEnabled = true;
             withA.IsWaitForTaskFinishEnabled = false;
             act(new RecurringElementChangedEvent(withA, null, null));
+            // a drop right after its own place changes nothing
+            act(new MoveRecurringElementEvent(withA, timeline, 1, profile));
             // moved to the front; B's holder dragged out into a new element at the end; the element left with C deleted
             act(new MoveRecurringElementEvent(withBC, timeline, 0, profile));
             act(new RequestCreateRecurringElementFromTaskHoldersEvent(withBC.TaskHolders.Where(h => h.Task == b).ToList(), timeline, profile, -1));

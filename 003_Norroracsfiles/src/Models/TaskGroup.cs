@@ -7,7 +7,7 @@ namespace NorroRa.Models
 {
     public class TaskGroup
     {
-        public List<Task> tasks;
+        public List<Task> tasks = new List<Task>();
         public string ID { get; set; }
         public string Name { get; set; }
 

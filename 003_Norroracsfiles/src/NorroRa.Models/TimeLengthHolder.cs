@@ -98,6 +98,7 @@ public class TimeLengthHolder : PropertyChangedBase
         Hours = "";
         Minutes = "";
         Seconds = "";
+        _initialized = true;
     }
     public TimeLengthHolder(int lengthInSeconds)
     {

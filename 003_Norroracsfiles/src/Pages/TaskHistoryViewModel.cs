@@ -281,8 +281,16 @@ namespace NorroRa.Pages
          
         private void OnSelectedDateRangeSelectionChanged()
         {
-            SelectedDateRangeMin = SelectedDateRangeSelection.StartDate;
-            SelectedDateRangeMax = SelectedDateRangeSelection.EndDate;
+            // Setting one end can select another entry (the custom one), so both dates are read first,
+            // and the end is moved first when the new range starts after the current one ends.
+            DateTime startDate = SelectedDateRangeSelection.StartDate;
+            DateTime endDate = SelectedDateRangeSelection.EndDate;
+            if (startDate > SelectedDateRangeMax)
+            {
+                SelectedDateRangeMax = endDate;
+            }
+            SelectedDateRangeMin = startDate;
+            SelectedDateRangeMax = endDate;
 
             int index = DateRangeSelections.IndexOf(SelectedDateRangeSelection);
             if (Profile != null && Profile.Settings != null && Profile.Settings.SelectedTaskHistoryDateTimeRangeSelectionIndex != index)

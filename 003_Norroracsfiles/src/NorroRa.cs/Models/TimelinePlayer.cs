@@ -236,6 +236,7 @@ namespace NorroRa.Models
             }
 
             CurrentTimelineElementPlayer = null;
+            IsPlaying = false;
             IsTimelinePaused = false;
             IsTimelineStopped = true;
             
@@ -777,7 +778,7 @@ namespace NorroRa.Models
 
         public void Handle(RecurringElementIsEnabledChangedEvent message)
         {
-            if (!Timeline.RecurringElements.Contains(message.recurringElement))
+            if (Timeline == null || !Timeline.RecurringElements.Contains(message.recurringElement))
             {
                 return;
             }

@@ -586,7 +586,7 @@ namespace NorroRa.Pages
 						return false;
 					}
 					// If any setting differs from the original task,
-					// the changes can be confirmed.
+					// the changes can be confirmed unless a changed name is a duplicate.
 					if(this.task.IsStopwatch != this.IsStopwatch || 
 						this.task.IsConfirmationRequiredAfterLengthElapsed != this.IsConfirmationRequiredAfterLengthElapsed ||
 						this.task.IsContinuedAfterLengthElapsed != this.IsContinuedAfterLengthElapsed || 
@@ -597,7 +597,7 @@ namespace NorroRa.Pages
 						this.task.CustomNagInterval != this.GetNagIntervalLength() ||
 						this.task.LogTaskHistory != this.LogTaskHistory)
 					{
-						return true;
+						return this.Name == this.task.Name || !IsDuplicateTaskName();
 					}
 					else
 					{

@@ -1153,6 +1153,11 @@ namespace NorroRa.Models
 
             // Update relationship between elements before and after old position.
             int originalIndex = timeline.MainElements.IndexOf(timelineElement);
+            // Dropping the element on its own place or right after it leaves the order as it is.
+            if (newIndex == originalIndex || newIndex == originalIndex + 1)
+            {
+                return;
+            }
             TimelineElement prevElement = null;
             TimelineElement nextElement = null;
             if ((originalIndex - 1) >= 0)
@@ -1682,6 +1687,11 @@ namespace NorroRa.Models
 
             // Update relationship between elements before and after old position.
             int originalIndex = timeline.RecurringElements.IndexOf(recurringElement);
+            // Dropping the element on its own place or right after it leaves the order as it is.
+            if (newIndex == originalIndex || newIndex == originalIndex + 1)
+            {
+                return;
+            }
             RecurringElement prevElement = null;
             RecurringElement nextElement = null;
             if ((originalIndex - 1) >= 0)

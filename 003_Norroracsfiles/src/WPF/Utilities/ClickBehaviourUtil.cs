@@ -51,7 +51,7 @@ namespace NorroRa.WPF.Utilities
 
                 UIElement parent = (UIElement)VisualTreeHelper.GetParent(feSender);
 
-                feSender.RaiseEvent(mouseButtonEventArgs);
+                parent.RaiseEvent(mouseButtonEventArgs);
 
             }
         }
