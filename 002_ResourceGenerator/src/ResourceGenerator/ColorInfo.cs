@@ -16,7 +16,7 @@ namespace ResourceGenerator
             R = r;
             G = g;
             B = b;
-            HexValue = ColorTools.RBGToHex(r, g, b);
+            HexValue = ColorTools.RGBToHex(r, g, b);
             Name = name;
         }
 
@@ -39,7 +39,7 @@ namespace ResourceGenerator
             R = byte.Parse(r);
             G = byte.Parse(g);
             B = byte.Parse(b);
-            HexValue = ColorTools.RBGToHex(R, G, B);
+            HexValue = ColorTools.RGBToHex(R, G, B);
             Name = name;
         }
 
@@ -48,7 +48,7 @@ namespace ResourceGenerator
             R = r;
             G = g;
             B = b;
-            HexValue = ColorTools.RBGToHex(R, G, B);
+            HexValue = ColorTools.RGBToHex(R, G, B);
         }
 
         public override string ToString()

@@ -5,7 +5,7 @@ namespace ResourceGenerator
 {
     public static class ColorTools
     {
-        public static string RBGToHex(byte r, byte g, byte b)
+        public static string RGBToHex(byte r, byte g, byte b)
         {
             return "#" + r.ToString("X2") + g.ToString("X2") + b.ToString("X2");
         }
@@ -31,9 +31,9 @@ namespace ResourceGenerator
 
         public static ColorInfo AlphaBlend(ColorInfo bg, ColorInfo fg, float alpha, string newColorName = null)
         {
-            byte r = (byte)Math.Round((double)((1.0f - alpha) * bg.R + alpha * fg.R));
-            byte g = (byte)Math.Round((double)((1.0f - alpha) * bg.G + alpha * fg.G));
-            byte b = (byte)Math.Round((double)((1.0f - alpha) * bg.B + alpha * fg.B));
+            byte r = (byte)Math.Round((1.0f - alpha) * bg.R + alpha * fg.R);
+            byte g = (byte)Math.Round((1.0f - alpha) * bg.G + alpha * fg.G);
+            byte b = (byte)Math.Round((1.0f - alpha) * bg.B + alpha * fg.B);
 
             return new ColorInfo(r, g, b, newColorName);
         }
