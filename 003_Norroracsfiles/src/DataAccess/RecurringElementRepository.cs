@@ -266,9 +266,9 @@ namespace NorroRa.DataAccess
                             var isPauseMainTimelineEnabled = recurringElementReader.GetBoolean(recurringElementReader.GetOrdinal("IsPauseMainTimelineEnabled"));
                             var isWaitForTaskFinishEnabled = recurringElementReader.GetBoolean(recurringElementReader.GetOrdinal("IsWaitForTaskFinishEnabled"));
 
-                            RecurringElement nextElement = new RecurringElement(id, timelineID, previousElementID, nextElementID, isEnabled, selectionBehavior, numberOfRandomSelections, allowSameTaskToBeSelectedMultipleTimes, initialDelay, repeatInterval, isInitialDelayDifferentThanRepeatInterval, isPauseMainTimelineEnabled, isWaitForTaskFinishEnabled);
+                            RecurringElement recurringElement = new RecurringElement(id, timelineID, previousElementID, nextElementID, isEnabled, selectionBehavior, numberOfRandomSelections, allowSameTaskToBeSelectedMultipleTimes, initialDelay, repeatInterval, isInitialDelayDifferentThanRepeatInterval, isPauseMainTimelineEnabled, isWaitForTaskFinishEnabled);
 
-                            listOfAllElements.Add(nextElement);
+                            listOfAllElements.Add(recurringElement);
                         }
                     }
                 }

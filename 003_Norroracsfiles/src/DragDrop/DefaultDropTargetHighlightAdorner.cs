@@ -24,8 +24,8 @@ namespace NorroRa.DragDrop
         {
           Rect descendantBounds = System.Windows.Media.VisualTreeHelper.GetDescendantBounds(item);
           Point point = item.TranslatePoint(new Point(), base.AdornedElement);
-          Rect rect3 = new Rect(point, item.RenderSize);
-          descendantBounds.Union(rect3);
+          Rect itemRect = new Rect(point, item.RenderSize);
+          descendantBounds.Union(itemRect);
           point.Offset(1.0, 0.0);
           rect = new Rect(point, new Size(descendantBounds.Width - point.X - 1.0, item.GetHeaderSize().Height));
         }

@@ -144,54 +144,54 @@ namespace NorroRa.Models {
         }
 
         public bool ShowDeleteTaskCategoryDialog(Screen parent, TaskCategory categoryToDelete) {
-            string confirmationMessage = "";
             string confirmationDialogMessageHeader = "";
+            string confirmationDialogMessage = "";
             string confirmationDialogMessageFooter = "";
 
             List<Task> descendantTasks = TaskCategory.GetDescendantTasks(categoryToDelete);
             List<TaskCategory> descendantCategories = TaskCategory.GetDescendantCategories(categoryToDelete);
 
             if (descendantTasks.Count > 0 || descendantCategories.Count > 0) {
-                confirmationMessage = "Are you sure you want to delete this category?";
-                confirmationMessage += "\n\nWARNING\nThis will also DELETE ALL tasks and categories within the selected category:";
+                confirmationDialogMessageHeader = "Are you sure you want to delete this category?";
+                confirmationDialogMessageHeader += "\n\nWARNING\nThis will also DELETE ALL tasks and categories within the selected category:";
 
-                confirmationDialogMessageHeader += "Selected Category:\n";
-                confirmationDialogMessageHeader += " •  " + categoryToDelete.Name + "\n";
+                confirmationDialogMessage += "Selected Category:\n";
+                confirmationDialogMessage += " •  " + categoryToDelete.Name + "\n";
                 if (descendantTasks.Count > 0) {
-                    confirmationDialogMessageHeader += "\nTasks to be DELETED:\n";
+                    confirmationDialogMessage += "\nTasks to be DELETED:\n";
                     foreach (Task task in descendantTasks) {
-                        confirmationDialogMessageHeader += " •  " + task.Name + "\n";
+                        confirmationDialogMessage += " •  " + task.Name + "\n";
                     }
                 }
                 if (descendantCategories.Count > 0) {
-                    confirmationDialogMessageHeader += "\nCategories to be DELETED:\n";
+                    confirmationDialogMessage += "\nCategories to be DELETED:\n";
                     foreach (TaskCategory category in descendantCategories) {
-                        confirmationDialogMessageHeader += " •  " + category.Name + "\n";
+                        confirmationDialogMessage += " •  " + category.Name + "\n";
                     }
                 }
-                if (confirmationDialogMessageHeader.EndsWith("\n")) {
-                    confirmationDialogMessageHeader = confirmationDialogMessageHeader.Substring(0, confirmationDialogMessageHeader.Length - 1);
+                if (confirmationDialogMessage.EndsWith("\n")) {
+                    confirmationDialogMessage = confirmationDialogMessage.Substring(0, confirmationDialogMessage.Length - 1);
                 }
                 confirmationDialogMessageFooter += "This cannot be undone.";
             } else {
-                confirmationMessage = "Are you sure you want to delete this category?";
-                confirmationDialogMessageHeader = categoryToDelete.Name;
+                confirmationDialogMessageHeader = "Are you sure you want to delete this category?";
+                confirmationDialogMessage = categoryToDelete.Name;
             }
 
-            var deleteTaskConfirmationDialog = _confirmationDialogFactory.CreateConfirmationDialog();
-            deleteTaskConfirmationDialog.Title = "Confirm Delete Category";
-            deleteTaskConfirmationDialog.MessageHeader = confirmationMessage;
-            deleteTaskConfirmationDialog.Message = confirmationDialogMessageHeader;
-            deleteTaskConfirmationDialog.MessageFooter = confirmationDialogMessageFooter;
-            deleteTaskConfirmationDialog.ConfirmButtonText = "Delete Category";
+            var deleteCategoryConfirmationDialog = _confirmationDialogFactory.CreateConfirmationDialog();
+            deleteCategoryConfirmationDialog.Title = "Confirm Delete Category";
+            deleteCategoryConfirmationDialog.MessageHeader = confirmationDialogMessageHeader;
+            deleteCategoryConfirmationDialog.Message = confirmationDialogMessage;
+            deleteCategoryConfirmationDialog.MessageFooter = confirmationDialogMessageFooter;
+            deleteCategoryConfirmationDialog.ConfirmButtonText = "Delete Category";
 
             bool wasDeleted = false;
-            _eventAggregator.Publish(new ModalWindowOpenedEvent(deleteTaskConfirmationDialog, parent));
-            if (_windowManager.ShowDialog(deleteTaskConfirmationDialog).GetValueOrDefault()) {
+            _eventAggregator.Publish(new ModalWindowOpenedEvent(deleteCategoryConfirmationDialog, parent));
+            if (_windowManager.ShowDialog(deleteCategoryConfirmationDialog).GetValueOrDefault()) {
                 _eventAggregator.Publish(new DeleteCategoryEvent(categoryToDelete));
                 wasDeleted = true;
             }
-            _eventAggregator.Publish(new ModalWindowClosedEvent(deleteTaskConfirmationDialog, parent));
+            _eventAggregator.Publish(new ModalWindowClosedEvent(deleteCategoryConfirmationDialog, parent));
             return wasDeleted;
         }
     }

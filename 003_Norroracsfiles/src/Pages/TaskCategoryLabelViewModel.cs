@@ -151,24 +151,24 @@ namespace NorroRa.Pages
             }
         }
 
-        public void RemoveChildTaskLabel(TaskLabelViewModel task)
+        public void RemoveChildTaskLabel(TaskLabelViewModel taskLabel)
         {
-            if (task == null || !ChildTasks.Contains(task)) { return; }
+            if (taskLabel == null || !ChildTasks.Contains(taskLabel)) { return; }
 
-            ChildTasks.Remove(task);
-            AllChildren.Remove(task);
+            ChildTasks.Remove(taskLabel);
+            AllChildren.Remove(taskLabel);
 
-            task.ParentCategoryLabel = null;
+            taskLabel.ParentCategoryLabel = null;
         }
 
-        public void AddChildTaskCategoryLabel(TaskCategoryLabelViewModel taskCategory)
+        public void AddChildTaskCategoryLabel(TaskCategoryLabelViewModel categoryLabel)
         {
-            if (taskCategory == null || ChildCategories.Contains(taskCategory)) { return; }
+            if (categoryLabel == null || ChildCategories.Contains(categoryLabel)) { return; }
 
-            ChildCategories.Add(taskCategory);
-            AllChildren.Add(taskCategory);
+            ChildCategories.Add(categoryLabel);
+            AllChildren.Add(categoryLabel);
 
-            taskCategory.SetParentCategoryLabel(this);
+            categoryLabel.SetParentCategoryLabel(this);
 
             if (IsInitialized)
             {
@@ -176,14 +176,14 @@ namespace NorroRa.Pages
             }
         }
 
-        public void RemoveChildTaskCategoryLabel(TaskCategoryLabelViewModel taskCategory)
+        public void RemoveChildTaskCategoryLabel(TaskCategoryLabelViewModel categoryLabel)
         {
-            if (taskCategory == null || !ChildCategories.Contains(taskCategory)) { return; }
+            if (categoryLabel == null || !ChildCategories.Contains(categoryLabel)) { return; }
 
-            ChildCategories.Remove(taskCategory);
-            AllChildren.Remove(taskCategory);
+            ChildCategories.Remove(categoryLabel);
+            AllChildren.Remove(categoryLabel);
 
-            taskCategory.ParentCategoryLabel = null;
+            categoryLabel.ParentCategoryLabel = null;
         }
 
         private void InitializeChildren()

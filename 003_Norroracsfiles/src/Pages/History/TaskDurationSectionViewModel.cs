@@ -277,7 +277,7 @@ namespace NorroRa.Pages {
         }
 
         private void ApplySortStrategy() {
-            GetHistoryEntriesListCollectionView().CustomSort = new TaskDurationComparer(_sortStrategy.TargetPropertyFunc, _sortStrategy.SortDirection);
+            GetTaskDurationsListCollectionView().CustomSort = new TaskDurationComparer(_sortStrategy.TargetPropertyFunc, _sortStrategy.SortDirection);
         }
 
         private void ApplyCollectionFilter() {
@@ -298,7 +298,7 @@ namespace NorroRa.Pages {
             ViewableTaskDurations.View.Filter = new Predicate<object>(DurationFilter);
         }
 
-        private ListCollectionView GetHistoryEntriesListCollectionView() {
+        private ListCollectionView GetTaskDurationsListCollectionView() {
             return ViewableTaskDurations.View as ListCollectionView;
         }
 

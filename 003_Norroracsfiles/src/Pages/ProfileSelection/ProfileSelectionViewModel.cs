@@ -163,11 +163,11 @@ namespace NorroRa.Pages
 
         public void OpenAbout()
         {
-            AboutDialogViewModel settingsConfirmationDialog = aboutDialogFactory.CreateAboutDialog();
+            AboutDialogViewModel aboutDialog = aboutDialogFactory.CreateAboutDialog();
 
-            eventAggregator.Publish(new ModalWindowOpenedEvent(settingsConfirmationDialog, this));
-            var result = windowManager.ShowDialog(settingsConfirmationDialog);
-            eventAggregator.Publish(new ModalWindowClosedEvent(settingsConfirmationDialog, this));
+            eventAggregator.Publish(new ModalWindowOpenedEvent(aboutDialog, this));
+            var result = windowManager.ShowDialog(aboutDialog);
+            eventAggregator.Publish(new ModalWindowClosedEvent(aboutDialog, this));
         }
 
         private void OpenPathInExplorer(string path)

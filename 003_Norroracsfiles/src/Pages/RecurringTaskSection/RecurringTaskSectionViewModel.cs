@@ -77,10 +77,10 @@ namespace NorroRa.Pages
             eventAggregator.Publish(new RequestCreateRecurringElementEvent(category.taskCategory.Tasks.ToList(), profile.TimelineManager.SelectedTimeline, profile, insertIndex));
         }
 
-        public void AddTaskHolderToRecurringElementFromTaskLabel(TaskLabelViewModel taskLabel, int timelineElementIndex)
+        public void AddTaskHolderToRecurringElementFromTaskLabel(TaskLabelViewModel taskLabel, int elementIndex)
         {
-            if (timelineElementIndex < 0 || timelineElementIndex >= RecurringElements.Count) { return; }
-            var element = RecurringElements[timelineElementIndex];
+            if (elementIndex < 0 || elementIndex >= RecurringElements.Count) { return; }
+            var element = RecurringElements[elementIndex];
             if (element?.Element == null) { return; }
 
             // create task holder

@@ -297,8 +297,8 @@ namespace NorroRa.Pages
                 matches = false;
             }
 
-            string selectedTimelineName = SelectedTimeline != null ? SelectedTimeline.ID : "";
-            if (selectedTimelineName != settings.TimelineToStartOnStart)
+            string selectedTimelineID = SelectedTimeline != null ? SelectedTimeline.ID : "";
+            if (selectedTimelineID != settings.TimelineToStartOnStart)
             {
                 matches = false;
             }

@@ -160,10 +160,10 @@ namespace NorroRa.Pages
 
         public void RemoveCategory(TaskCategory category)
         {
-            TaskCategoryLabelViewModel ret = RootCategoryLabels.FirstOrDefault((x) => x.taskCategory == category);
-            if (ret != null)
+            TaskCategoryLabelViewModel categoryLabel = RootCategoryLabels.FirstOrDefault((x) => x.taskCategory == category);
+            if (categoryLabel != null)
             {
-                DeleteCategoryLabel(ret);
+                DeleteCategoryLabel(categoryLabel);
             }
         }
 

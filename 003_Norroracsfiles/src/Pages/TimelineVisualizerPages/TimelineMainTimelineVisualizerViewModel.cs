@@ -18,7 +18,7 @@ namespace NorroRa.Pages
         public Action AttemptClose;
 
         /** Properties **/
-        public WindowStackViewModel.SubWindowPlacement IsTopChecked  { 
+        public WindowStackViewModel.SubWindowPlacement SelectedSubWindowPlacement  { 
             get 
             {
                 return ParentContainer.SelectedSubWindowPlacement;

@@ -48,8 +48,8 @@ namespace NorroRa.WPF.Utilities
         private static void DisableMaximizeOnWindow(Window window)
         {
             var hwnd = new WindowInteropHelper(window).Handle;
-            int getWindowLong = GetWindowLong(hwnd, GWL_STYLE);
-            _ = SetWindowLong(hwnd, GWL_STYLE, getWindowLong&~WS_MAXIMIZEBOX);
+            int style = GetWindowLong(hwnd, GWL_STYLE);
+            _ = SetWindowLong(hwnd, GWL_STYLE, style&~WS_MAXIMIZEBOX);
         }
     }
 }

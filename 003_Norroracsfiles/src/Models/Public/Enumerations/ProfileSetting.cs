@@ -1,7 +1,7 @@
 namespace NorroRa.Models
 {
     /// <summary>
-    /// Stores miscelaneous setting info in <see cref="Profile.settingsMap"/>
+    /// Stores miscelaneous setting info in <see cref="Profile.Settings"/>
     /// </summary>
     public enum ProfileSetting
     {
