@@ -253,9 +253,7 @@ namespace NorroRa.DragDrop
 
         protected static bool IsChildOf(UIElement childElement, UIElement parentElement)
         {
-            var item = ItemsControl.ItemsControlFromItemContainer(childElement);
-
-            DependencyObject parent = item;
+            DependencyObject parent = ItemsControl.ItemsControlFromItemContainer(childElement);
             while (parent != null)
             {
                 if (parent == parentElement)

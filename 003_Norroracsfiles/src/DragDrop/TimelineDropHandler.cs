@@ -49,7 +49,7 @@ namespace NorroRa.DragDrop
             {
               dropInfo.Effects = insertAsChild ? DragDropEffects.None : DragDropEffects.Copy;
               dropInfo.DropTargetAdorner = insertAsChild
-                                             ? (Type)null
+                                             ? null
                                              : DefaultDropTargetAdorners.Insert;
             }
           }

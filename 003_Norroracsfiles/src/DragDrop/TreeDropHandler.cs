@@ -25,10 +25,9 @@ namespace NorroRa.DragDrop
           }
           else
           {
-            TaskCategoryLabelViewModel target = targetV;
             TaskLabelViewModel sourceTask = dropInfo.DragInfo.SourceItem as TaskLabelViewModel;
             if (sourceTask != null) {
-              DragTaskOverCategory(dropInfo, target, sourceTask);
+              DragTaskOverCategory(dropInfo, targetV, sourceTask);
             }
           }
         }
@@ -86,11 +85,10 @@ namespace NorroRa.DragDrop
         }
         else
         {
-          TaskCategoryLabelViewModel target = targetV;
           TaskLabelViewModel sourceTask = dropInfo.DragInfo.SourceItem as TaskLabelViewModel;
           if (sourceTask != null)
           {
-            DropTaskOntoCategory(dropInfo, target, sourceTask);
+            DropTaskOntoCategory(dropInfo, targetV, sourceTask);
           }
         }
       }

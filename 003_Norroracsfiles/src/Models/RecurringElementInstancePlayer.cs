@@ -64,8 +64,7 @@ namespace NorroRa.Models
                 {
                     CompletedTaskHolderPlayers.Add(CurrentTaskHolderPlayer);
 
-                    bool hasAnotherTaskHolder = HasAnotherTaskHolder();
-                    if (hasAnotherTaskHolder)
+                    if (HasAnotherTaskHolder())
                     {
                         CurrentTaskHolderPlayer = GetNextTaskHolderPlayer();
                     }

@@ -700,12 +700,10 @@ namespace NorroRa.Pages
                 }
                 
                 // Start timestamp info
-                var utcStart = dialog.Started.GetFullDateTime().ToUniversalTime();
-                historyEntry.StartedTimestampUtc = utcStart;
+                historyEntry.StartedTimestampUtc = dialog.Started.GetFullDateTime().ToUniversalTime();
                 
                 // End timestamp info
-                var utcEnd = dialog.Ended.GetFullDateTime().ToUniversalTime();
-                historyEntry.EndedTimestampUtc = utcEnd;
+                historyEntry.EndedTimestampUtc = dialog.Ended.GetFullDateTime().ToUniversalTime();
                 
                 // Time Elapsed info
                 historyEntry.TimeElapsed = dialog.TimeActiveLengthHolder.GetTimeSpan();

@@ -156,7 +156,7 @@ namespace NorroRa.Pages
 
         public void QuickStartTimerCustom(string minutesArgument)
         {
-            int minutes = int.Parse(minutesArgument as string);
+            int minutes = int.Parse(minutesArgument);
 
             if (minutes > 0)
             {

@@ -422,7 +422,7 @@ namespace NorroRa.Pages
 
     public void ShowPositionTextBox()
     {
-      PositionTextBox = Position.ToString();
+      PositionTextBox = Position;
       IsPositionTextBoxVisible = true;
     }
 

@@ -117,14 +117,12 @@ namespace NorroRa.DataAccess.ProfileMaintenance
             String profileFileExtension = ProfileRepository.ProfileFileExtension;
 
             String referenceDateTime = "0";
-            DateTime dt = new DateTime();
-            dt = DateTime.Now;
+            DateTime dt = DateTime.Now;
             dt = dt.ToLocalTime();
             referenceDateTime = (dt.ToString("s") + "Z");
             referenceDateTime = referenceDateTime.Replace(":", ".");
-            String profileName2 = profileName;
 
-            String profileNameBackupWithVersionWithPath = Path.Combine(backupDir, profileName2 + "_" + referenceDateTime);
+            String profileNameBackupWithVersionWithPath = Path.Combine(backupDir, profileName + "_" + referenceDateTime);
 
             String profileBackupAndPath = profileNameBackupWithVersionWithPath + profileFileExtension;
             int extensionInt = 0;

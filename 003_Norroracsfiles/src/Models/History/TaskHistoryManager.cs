@@ -52,9 +52,7 @@ namespace NorroRa.Models.History
                 Timestamp.GetUnixTimestampSecondsFromDateTime(state.Started),
                 Timestamp.GetUnixTimestampSecondsFromDateTime(state.Ended));
 
-            Profile profile = state.Profile;
-
-            _taskHistoryEntryRepository.AddHistoryEntry(entry, profile.Name);
+            _taskHistoryEntryRepository.AddHistoryEntry(entry, state.Profile.Name);
         }
     }
 }

@@ -83,21 +83,20 @@ namespace NorroRa.Pages
 
         public void Delete()
         {
-            var settingsConfirmationDialog = confirmationDialogFactory.CreateConfirmationDialog();
-            settingsConfirmationDialog.Title = "Delete Profile";
-            settingsConfirmationDialog.MessageHeader = "Are you sure you want to delete this profile?";
-            settingsConfirmationDialog.Message = ProfileName;
-            settingsConfirmationDialog.ConfirmButtonText = "Delete Profile";
+            var deleteConfirmationDialog = confirmationDialogFactory.CreateConfirmationDialog();
+            deleteConfirmationDialog.Title = "Delete Profile";
+            deleteConfirmationDialog.MessageHeader = "Are you sure you want to delete this profile?";
+            deleteConfirmationDialog.Message = ProfileName;
+            deleteConfirmationDialog.ConfirmButtonText = "Delete Profile";
 
-            eventAggregator.Publish(new ModalWindowOpenedEvent(settingsConfirmationDialog, this));
-            var result = windowManager.ShowDialog(settingsConfirmationDialog);
+            eventAggregator.Publish(new ModalWindowOpenedEvent(deleteConfirmationDialog, this));
+            var result = windowManager.ShowDialog(deleteConfirmationDialog);
 
             if (result == true)
             {
-                // [<< Requirement] >>> Profile Management                    
                 eventAggregator.Publish(new DeleteProfileEvent(Profile));
             }
-            eventAggregator.Publish(new ModalWindowClosedEvent(settingsConfirmationDialog, this));
+            eventAggregator.Publish(new ModalWindowClosedEvent(deleteConfirmationDialog, this));
         }
 
         public void RenameProfile()
@@ -113,7 +112,6 @@ namespace NorroRa.Pages
 
             if (result == true)
             {
-                // [<< Requirement] >>> Profile Management
                 eventAggregator.Publish(new ProfileRequestRenameEvent(profileCreationDialog.PreviousName, profileCreationDialog.Name));
             }
             eventAggregator.Publish(new ModalWindowClosedEvent(profileCreationDialog, this));

@@ -64,11 +64,10 @@ namespace NorroRa.WPF.Utilities
                 var e2 = new MouseButtonEventArgs(e.MouseDevice, e.Timestamp, MouseButton.Left);
                 e2.RoutedEvent = UIElement.MouseLeftButtonDownEvent;
 
-                var thumb = sender as Thumb;
-                if (!(sender is Thumb s))
+                if (!(sender is Thumb thumb))
                     return;
 
-                s.RaiseEvent(e2);
+                thumb.RaiseEvent(e2);
 
                 thumb.Focusable = true;
 

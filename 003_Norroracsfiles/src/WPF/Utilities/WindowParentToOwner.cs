@@ -7,7 +7,7 @@ namespace NorroRa.WPF.Utilities
     {
         public static readonly DependencyProperty ParentProperty =
             DependencyProperty.RegisterAttached("Parent", typeof(UIElement), typeof(WindowParentToOwner),
-            new PropertyMetadata((Window)null, OnParentChanged));
+            new PropertyMetadata(null, OnParentChanged));
 
         private static void OnParentChanged(DependencyObject sender,
             DependencyPropertyChangedEventArgs e)

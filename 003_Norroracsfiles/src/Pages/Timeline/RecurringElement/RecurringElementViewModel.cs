@@ -159,8 +159,8 @@ namespace NorroRa.Pages
 				return _position;
 			}
 			set {
-				int newHeight;
-				if (value == "" || int.TryParse(value, out newHeight)) {
+				int position;
+				if (value == "" || int.TryParse(value, out position)) {
 					SetAndNotify(ref _position, value);
 				}
 			}
@@ -172,8 +172,8 @@ namespace NorroRa.Pages
 				return _positionTextBox;
 			}
 			set {
-				int newHeight;
-				if (value == "" || int.TryParse(value, out newHeight)) {
+				int position;
+				if (value == "" || int.TryParse(value, out position)) {
 					SetAndNotify(ref _positionTextBox, value);
 				}
 			}
@@ -457,7 +457,7 @@ namespace NorroRa.Pages
 		}
 
 		public void ShowPositionTextBox() {
-			PositionTextBox = Position.ToString();
+			PositionTextBox = Position;
 			IsPositionTextBoxVisible = true;
 		}
 
