@@ -165,6 +165,16 @@ namespace NorroRa.Tests
             Assert.True(editDialog.CanConfirmCreateTask);
             editDialog.Name = "mail";
             Assert.False(editDialog.CanConfirmCreateTask);
+            // TaskSectionDialogManager.ShowEditCategoryDialog: a name in use shows its message until another parent makes it confirmable
+            TaskCategoryCreationDialogViewModel categoryDialog = app.Get<ITaskCategoryCreationDialogFactory>().CreateTaskCategoryCreationDialogViewModel();
+            categoryDialog.EditCategory(meetings);
+            categoryDialog.Name = "Home";
+            Assert.True(categoryDialog.ShowInvalidCategoryNameMessage);
+            List<string> changed = new List<string>();
+            categoryDialog.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+            categoryDialog.SelectedCategory = categoryDialog.Categories.Single(c => c.ID == home.ID);
+            Assert.Contains(nameof(categoryDialog.ShowInvalidCategoryNameMessage), changed);
+            Assert.False(categoryDialog.ShowInvalidCategoryNameMessage);
 
             // TaskSectionDialogManager: a task edited in its category, a task given another category
             mail.Name = "Email";
@@ -296,6 +306,28 @@ namespace NorroRa.Tests
             Assert.Equal(new[] { withA.ID, withB.ID }, timeline.RecurringElements.Select(e => e.ID));
             Assert.Equal(new[] { "A", "C" }, TaskNames(withA));
             Assert.Equal(new[] { "B" }, TaskNames(withB));
+        }
+
+        [Fact]
+        public void ElementsRequestedForAProfileThatIsNotTheActiveOneGoToItsSelectedTimeline()
+        {
+            ProfileDataApp app = StartWithTasks("Inactive", out Profile profile, out Timeline timeline, out Task[] tasks, "A");
+            string activeName = ProfileDataApp.NewName("Active");
+            app.ProfileManager.CreateProfile(activeName);
+            Profile active = app.Open(activeName);
+            Action<object> act = DoAndAssertKept(app, profile, timeline);
+
+            // a task dropped on each section, then its holder dragged out into a new element, which leaves the first one empty
+            act(new RequestCreateTimelineElementEvent(Tasks(tasks[0]), null, profile, -1));
+            TimelineElement first = Assert.Single(timeline.MainElements);
+            act(new RequestCreateTimelineElementFromTaskHoldersEvent(first.TaskHolders.ToList(), null, profile, -1));
+            act(new RequestCreateRecurringElementEvent(Tasks(tasks[0]), null, profile, -1));
+            RecurringElement firstRecurring = Assert.Single(timeline.RecurringElements);
+            act(new RequestCreateRecurringElementFromTaskHoldersEvent(firstRecurring.TaskHolders.ToList(), null, profile, -1));
+
+            Assert.NotEqual(first.ID, Assert.Single(timeline.MainElements).ID);
+            Assert.NotEqual(firstRecurring.ID, Assert.Single(timeline.RecurringElements).ID);
+            Assert.All(active.TimelineManager.Timelines, t => Assert.Empty(t.MainElements.Concat<object>(t.RecurringElements)));
         }
 
         [Fact]
@@ -511,6 +543,29 @@ namespace NorroRa.Tests
         }
 
         [Fact]
+        public void ProfilesAreKeptInTheFolderSetForThemAndAFileThatIsNoDatabaseIsSkipped()
+        {
+            string before = ProfileRepository.ProfilesDirectoryPath;
+            string folder = Path.Combine(TestEnvironment.ConfigHome, "Profiles " + ProfileDataApp.NewId());
+            try
+            {
+                ProfileRepository.ProfilesDirectoryPath = folder;
+                Directory.CreateDirectory(folder);
+                File.WriteAllText(Path.Combine(folder, "Broken" + ProfileRepository.ProfileFileExtension), "not a database");
+
+                // The start finds no profile in the folder and creates one there
+                ProfileDataApp app = ProfileDataApp.Start();
+
+                Assert.Equal("Unnamed Profile", Assert.Single(app.ProfileManager.Profiles).Name);
+                Assert.True(File.Exists(Path.Combine(folder, "Unnamed Profile" + ProfileRepository.ProfileFileExtension)));
+            }
+            finally
+            {
+                ProfileRepository.ProfilesDirectoryPath = before;
+            }
+        }
+
+        [Fact]
         public void AProfileNameInUseIsRefusedInAnyCaseAndARenameKeepsTheDataAndTheOpenOnStartChoice()
         {
             ProfileDataApp app = ProfileDataApp.Start();
@@ -519,6 +574,10 @@ namespace NorroRa.Tests
             Profile other = app.ProfileManager.CreateProfile(ProfileDataApp.NewName("Other"));
             Assert.Null(app.ProfileManager.CreateProfile(name.ToUpperInvariant()));
             Assert.Single(app.ProfileManager.Profiles, p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase));
+            // ProfileSelectionViewModel.CreateNewProfile: the dialog refuses a name in use followed by spaces, which it trims
+            ProfileCreationDialogViewModel creationDialog = app.Get<IProfileCreationDialogFactory>().CreateProfileCreationDialogViewModel();
+            creationDialog.Name = name + "  ";
+            Assert.False(creationDialog.CanConfirmCreateProfile);
 
             app.GlobalSettings.ProfileToOpenOnStart = name;
             Recorder<ProfileRenamedEvent> renamed = new Recorder<ProfileRenamedEvent>(app.Events);

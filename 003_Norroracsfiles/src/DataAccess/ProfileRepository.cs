@@ -178,7 +178,7 @@ namespace NorroRa.DataAccess
 
         private static void AssureProfilesFolderExists()
         {
-            ProfilesDirectoryPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
+            _profilesDirectoryPath ??= Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
                 "norrora", "Profiles");
             if (!Directory.Exists(_profilesDirectoryPath))
             {
@@ -208,23 +208,30 @@ namespace NorroRa.DataAccess
 
                     conn.Open();
 
-                    using (SQLiteCommand command = new SQLiteCommand(
-                        "SELECT name FROM sqlite_master WHERE type='table';", conn))
+                    try
                     {
-                        using (SQLiteDataReader reader = command.ExecuteReader())
+                        using (SQLiteCommand command = new SQLiteCommand(
+                            "SELECT name FROM sqlite_master WHERE type='table';", conn))
                         {
-                            List<string> tableNames = new List<string>();
-                            // Add names of all the tables in the profile, then see if the proper tables are contained in it
-                            while (reader.Read())
+                            using (SQLiteDataReader reader = command.ExecuteReader())
                             {
-                                tableNames.Add(reader.GetString(0));
-                            }
+                                List<string> tableNames = new List<string>();
+                                // Add names of all the tables in the profile, then see if the proper tables are contained in it
+                                while (reader.Read())
+                                {
+                                    tableNames.Add(reader.GetString(0));
+                                }
 
-                            if (tableNames.Contains("ProfileInfo"))
-                            {
-                                isProperProfile = true;
+                                if (tableNames.Contains("ProfileInfo"))
+                                {
+                                    isProperProfile = true;
+                                }
                             }
                         }
+                    }
+                    catch (SQLiteException)
+                    {
+                        // The file is not a database
                     }
 
                     if (!isProperProfile)

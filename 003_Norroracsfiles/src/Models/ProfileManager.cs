@@ -867,7 +867,7 @@ namespace NorroRa.Models
                 {
                     throw new NullReferenceException("Cannot create timeline element, profile (" + profile.Name + ") does not have a selected timeline!");
                 }
-                timeline = ActiveProfile.TimelineManager.SelectedTimeline;
+                timeline = profile.TimelineManager.SelectedTimeline;
             }
 
             // Make sure that the timeline we do have exists in the given profile.
@@ -956,7 +956,7 @@ namespace NorroRa.Models
                 {
                     throw new NullReferenceException("Cannot create timeline element, profile (" + profile.Name + ") does not have a selected timeline!");
                 }
-                timeline = ActiveProfile.TimelineManager.SelectedTimeline;
+                timeline = profile.TimelineManager.SelectedTimeline;
             }
 
             // Make sure that the timeline we do have exists in the given profile.
@@ -1381,7 +1381,7 @@ namespace NorroRa.Models
                 {
                     throw new NullReferenceException("Cannot create RecurringElement, profile (" + profile.Name + ") does not have a selected timeline!");
                 }
-                timeline = ActiveProfile.TimelineManager.SelectedTimeline;
+                timeline = profile.TimelineManager.SelectedTimeline;
             }
 
             // Make sure that the timeline we do have exists in the given profile.
@@ -1470,7 +1470,7 @@ namespace NorroRa.Models
                 {
                     throw new NullReferenceException("Cannot create RecurringElement, profile (" + profile.Name + ") does not have a selected timeline!");
                 }
-                timeline = ActiveProfile.TimelineManager.SelectedTimeline;
+                timeline = profile.TimelineManager.SelectedTimeline;
             }
 
             // Make sure that the timeline we do have exists in the given profile.

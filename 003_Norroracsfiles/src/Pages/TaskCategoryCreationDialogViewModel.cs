@@ -93,6 +93,7 @@ namespace NorroRa.Pages
 			{
 				SetAndNotify(ref _selectedCategory, value);
 				this.NotifyOfPropertyChange("CanConfirmCreateCategory");
+				this.NotifyOfPropertyChange("ShowInvalidCategoryNameMessage");
 			}
 		}
 

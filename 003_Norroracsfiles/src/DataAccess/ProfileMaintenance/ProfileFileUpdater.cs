@@ -95,22 +95,29 @@ namespace NorroRa.DataAccess.ProfileMaintenance
             {
                 bool hasProfileInfo = false;
                 connection.Open();
-                using (var command = new SQLiteCommand(connection))
+                try
                 {
-                    command.CommandText = "SELECT name FROM sqlite_master WHERE type='table'";
-                    using (var reader = command.ExecuteReader())
+                    using (var command = new SQLiteCommand(connection))
                     {
-                        List<String> existingTableNames = new List<String>();
-                        while (reader.Read())
+                        command.CommandText = "SELECT name FROM sqlite_master WHERE type='table'";
+                        using (var reader = command.ExecuteReader())
                         {
-                            existingTableNames.Add(reader.GetString(0));
-                        }
+                            List<String> existingTableNames = new List<String>();
+                            while (reader.Read())
+                            {
+                                existingTableNames.Add(reader.GetString(0));
+                            }
 
-                        if (existingTableNames.Contains("ProfileInfo"))
-                        {
-                            hasProfileInfo = true;
+                            if (existingTableNames.Contains("ProfileInfo"))
+                            {
+                                hasProfileInfo = true;
+                            }
                         }
                     }
+                }
+                catch (SQLiteException)
+                {
+                    // The file is not a database
                 }
 
                 // If no ProfileInfo exists, there is nothing we can do to update it.

@@ -135,7 +135,7 @@ namespace NorroRa.Pages
             }
 
             // ---- Check for duplicates
-            return profileNames.Contains(Name, new StringToLowerComparer());
+            return profileNames.Contains(Name.TrimEnd(), new StringToLowerComparer());
         }
 
         private bool _flashAlertBorder = false;
