@@ -95,9 +95,10 @@ namespace NorroRa.Audio
                 return true;
             }
 
+            WaveOutEvent device = null;
             try
             {
-                WaveOutEvent device = new WaveOutEvent();
+                device = new WaveOutEvent();
                 device.Init(mixer);
                 device.Play();
                 outputDevice = device;
@@ -105,6 +106,7 @@ namespace NorroRa.Audio
             }
             catch (Exception e)
             {
+                device?.Dispose();
                 Diagnostics.Debug.LogWarning("Could not open the sound output device: " + e.Message);
                 return false;
             }

@@ -9,7 +9,7 @@ namespace NorroRa.DataAccess
         {
             try
             {
-                RegistryKey rk = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", RegistryKeyPermissionCheck.ReadWriteSubTree);
+                using RegistryKey rk = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", RegistryKeyPermissionCheck.ReadWriteSubTree);
                 if (startWithWindows)
                 {
                     rk.SetValue("norrora", "\"" + Environment.ProcessPath + "\"");

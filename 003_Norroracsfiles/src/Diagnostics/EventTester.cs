@@ -42,7 +42,7 @@ namespace NorroRa.Diagnostics
 
             timer.Tick += (o, e) =>
             {
-                eventAggregator.Publish(new TestEvent(" : " + (counter).ToString()));
+                eventAggregator.Publish(new TestEvent(message + " : " + (counter).ToString()));
                 counter++;
 
             };
@@ -61,6 +61,7 @@ namespace NorroRa.Diagnostics
                 if (numberOfTicks <= 0)
                 {
                     timer.Stop();
+                    return;
                 }
 
                 eventAggregator.Publish(new LoadProfileEvent(profile));
@@ -74,6 +75,7 @@ namespace NorroRa.Diagnostics
         public void Stop()
         {
             timer.Stop();
+            timers.Remove(timer);
         }
     }
 

@@ -50,7 +50,7 @@ namespace NorroRa.Pages
 			var dt = Date.Date; // Get just the date (year/month/day)
 
 			var hoursToAdd = Hour.Value;
-			hoursToAdd = hoursToAdd == 12
+			hoursToAdd = hoursToAdd == 12 && AMPMSelection != AMPM.TwentyFourHour
 					   ? 0 // 12 AM/PM is just 0 hours (or 12 after we apply the PM below)
 					   : hoursToAdd;
 			hoursToAdd = AMPMSelection == AMPM.PM

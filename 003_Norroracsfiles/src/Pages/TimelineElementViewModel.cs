@@ -417,7 +417,7 @@ namespace NorroRa.Pages
 
       // When setting the value programmatically, the delayed value changed events should not be used,
       // since then the property changed event gets mixed up with delayed value changed event
-      NumberOfRandomSelections.ResetWithValue(Element.NumberOfRandomSelections);
+      NumberOfRandomSelections.ResetWithValue(Element.NumberOfRandomSelections, 1, Int32.MaxValue);
     }
 
     public void ShowPositionTextBox()

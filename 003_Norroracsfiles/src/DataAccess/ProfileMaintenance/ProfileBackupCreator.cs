@@ -118,7 +118,7 @@ namespace NorroRa.DataAccess.ProfileMaintenance
 
             String referenceDateTime = "0";
             DateTime dt = DateTime.Now;
-            dt = dt.ToLocalTime();
+            dt = dt.ToUniversalTime();
             referenceDateTime = (dt.ToString("s") + "Z");
             referenceDateTime = referenceDateTime.Replace(":", ".");
 

@@ -224,6 +224,9 @@ namespace NorroRa.Pages {
 
         private void RemoveLeftAndRightMarginFromFirstAndLastTaskDuration() {
             List<TaskDurationEntryViewModel> viewableDurations = ViewableTaskDurations.View.Cast<TaskDurationEntryViewModel>().ToList();
+            foreach (TaskDurationEntryViewModel duration in viewableDurations) {
+                duration.Margin = TaskDurationEntryViewModel.DefaultMargin;
+            }
             if (viewableDurations.Count > 0) {
                 TaskDurationEntryViewModel firstEntry = viewableDurations[0];
                 TaskDurationEntryViewModel lastEntry = viewableDurations[viewableDurations.Count - 1];
@@ -278,6 +281,7 @@ namespace NorroRa.Pages {
 
         private void ApplySortStrategy() {
             GetTaskDurationsListCollectionView().CustomSort = new TaskDurationComparer(_sortStrategy.TargetPropertyFunc, _sortStrategy.SortDirection);
+            RemoveLeftAndRightMarginFromFirstAndLastTaskDuration();
         }
 
         private void ApplyCollectionFilter() {

@@ -379,7 +379,7 @@ namespace NorroRa.Pages
         /// <summary>
         /// A regex that is used to check if the string is a valid hex color.
         /// </summary>
-        private Regex hexColorRegex = new Regex(@"^([0-9a-f]{3}|[0-9a-f]{6})$",RegexOptions.Compiled | RegexOptions.IgnoreCase);
+        private Regex hexColorRegex = new Regex(@"^#?([0-9a-f]{3}|[0-9a-f]{6})$",RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
         /// <summary>
         /// Static function to get the RGB values from a hex value.

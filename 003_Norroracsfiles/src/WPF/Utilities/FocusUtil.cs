@@ -155,7 +155,10 @@ namespace NorroRa.WPF.Utilities
                     }
                 }
 
-                listBoxCast.UnselectAll();
+                if (depObj != listBoxCast)
+                {
+                    listBoxCast.UnselectAll();
+                }
             }
             else
             {

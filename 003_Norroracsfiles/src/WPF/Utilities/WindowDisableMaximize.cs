@@ -49,7 +49,7 @@ namespace NorroRa.WPF.Utilities
         {
             var hwnd = new WindowInteropHelper(window).Handle;
             int style = GetWindowLong(hwnd, GWL_STYLE);
-            _ = SetWindowLong(hwnd, GWL_STYLE, style&~WS_MAXIMIZEBOX);
+            _ = SetWindowLong(hwnd, GWL_STYLE, GetDisableMaximize(window) ? style&~WS_MAXIMIZEBOX : style|WS_MAXIMIZEBOX);
         }
     }
 }

@@ -49,7 +49,7 @@ namespace NorroRa.WPF.Utilities
             hwndSource?.AddHook(
                 (IntPtr wnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled) =>
                 {
-                    if (msg == WM_EXITSIZEMOVE)
+                    if (msg == WM_EXITSIZEMOVE && command == GetResizeFinished(window))
                     {
                         if (command.CanExecute(null))
                         {
@@ -110,7 +110,7 @@ namespace NorroRa.WPF.Utilities
             hwndSource?.AddHook(
                 (IntPtr wnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled) =>
                 {
-                    if (msg == WM_ENTERSIZEMOVE)
+                    if (msg == WM_ENTERSIZEMOVE && command == GetResizeStarted(window))
                     {
                         if (command.CanExecute(null))
                         {
@@ -170,7 +170,7 @@ namespace NorroRa.WPF.Utilities
             hwndSource?.AddHook(
                 (IntPtr wnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled) =>
                 {
-                    if (msg == WM_NCACTIVATE)
+                    if (msg == WM_NCACTIVATE && command == GetClickedOutsideModalWindow(window))
                     {
                         if (wParam == IntPtr.Zero && command.CanExecute(null))
                         {

@@ -297,7 +297,7 @@ namespace NorroRa.Pages
 			Profile p = profileManager.ActiveProfile;
 			Timeline t = profileManager.ActiveProfile.TimelineManager.SelectedTimeline;
 			lengthChangedUpdateDelayTimer.Tick += (s, e) => {
-				lengthChangedUpdateDelayTimer.Stop();
+				((DispatcherTimer)s).Stop();
 				eventAggregator.Publish(new RecurringElementChangedEvent(Element, t, p));
 			};
 		}
@@ -453,7 +453,7 @@ namespace NorroRa.Pages
 			_selectedSelectionOption = SelectionOptions.FirstOrDefault(o => o.selectionOption == Element.SelectionBehavior);
 			NotifyOfPropertyChange("SelectedSelectionOption");
 
-			NumberOfRandomSelections.ResetWithValue(Element.NumberOfRandomSelections, int.MinValue, int.MaxValue);
+			NumberOfRandomSelections.ResetWithValue(Element.NumberOfRandomSelections, minimumAmountOfRandomSelections, maximumAmountOfRandomSelections);
 		}
 
 		public void ShowPositionTextBox() {
