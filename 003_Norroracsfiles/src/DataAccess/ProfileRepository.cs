@@ -178,8 +178,11 @@ namespace NorroRa.DataAccess
 
         private static void AssureProfilesFolderExists()
         {
-            _profilesDirectoryPath ??= Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
-                "norrora", "Profiles");
+            if (_profilesDirectoryPath == null)
+            {
+                _profilesDirectoryPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
+                    "norrora", "Profiles");
+            }
             if (!Directory.Exists(_profilesDirectoryPath))
             {
                 Directory.CreateDirectory(_profilesDirectoryPath);

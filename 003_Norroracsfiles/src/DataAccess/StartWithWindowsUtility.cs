@@ -9,14 +9,16 @@ namespace NorroRa.DataAccess
         {
             try
             {
-                using RegistryKey rk = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", RegistryKeyPermissionCheck.ReadWriteSubTree);
-                if (startWithWindows)
+                using (RegistryKey rk = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", RegistryKeyPermissionCheck.ReadWriteSubTree))
                 {
-                    rk.SetValue("norrora", "\"" + Environment.ProcessPath + "\"");
-                }
-                else
-                {
-                    rk.DeleteValue("norrora", false);
+                    if (startWithWindows)
+                    {
+                        rk.SetValue("norrora", "\"" + Environment.ProcessPath + "\"");
+                    }
+                    else
+                    {
+                        rk.DeleteValue("norrora", false);
+                    }
                 }
             }
             catch (Exception)
